@@ -1,0 +1,3 @@
+namespace ZaldeTro.Contracts;
+
+public record ButtonDef(string Id, string Title, string? Icon, string? Width, bool Hidden, List<ButtonStep> Steps);

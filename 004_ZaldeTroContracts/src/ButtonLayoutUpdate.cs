@@ -1,0 +1,3 @@
+namespace ZaldeTro.Contracts;
+
+public record ButtonLayoutUpdate(int BaseRevision, List<ButtonSection> Sections);

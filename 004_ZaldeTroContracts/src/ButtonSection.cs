@@ -1,0 +1,3 @@
+namespace ZaldeTro.Contracts;
+
+public record ButtonSection(string Title, List<ButtonDef> Buttons);

@@ -1,0 +1,3 @@
+namespace ZaldeTro.Contracts;
+
+public record ButtonStep(string Kind, string? DeviceId = null, string? AppId = null, string? DisplayId = null, string? Input = null);

@@ -1,0 +1,3 @@
+namespace ZaldeTro.Contracts;
+
+public record OauthLinkRequest(string Url, string CodeVerifier, string? State = null);

@@ -1,0 +1,7 @@
+namespace ZaldeTro.Core;
+
+public static class AvatarInitial
+{
+    public static string Of(string name) =>
+        string.IsNullOrWhiteSpace(name) ? "?" : name.Trim()[..1].ToUpperInvariant();
+}

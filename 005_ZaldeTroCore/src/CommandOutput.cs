@@ -1,0 +1,6 @@
+using ZaldeTro.Core;
+
+namespace ZaldeTro.Core;
+
+/// <summary>What a spawned command printed, and how it ended.</summary>
+public record CommandOutput(int ExitCode, string Text);

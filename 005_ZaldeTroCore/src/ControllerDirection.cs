@@ -1,0 +1,10 @@
+namespace ZaldeTro.Core;
+
+public enum ControllerDirection : ushort
+{
+    None,
+    Up,
+    Down,
+    Left,
+    Right
+}

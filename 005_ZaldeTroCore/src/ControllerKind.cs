@@ -1,0 +1,9 @@
+namespace ZaldeTro.Core;
+
+public enum ControllerKind
+{
+    Xbox,
+    PlayStation,
+    Switch,
+    Other
+}

@@ -1,0 +1,7 @@
+namespace ZaldeTro.Core;
+
+/// <summary>Opens a web address in the Browser app. Fire and forget.</summary>
+public interface IBrowserOpener
+{
+    void Open(string url);
+}

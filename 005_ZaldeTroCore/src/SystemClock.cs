@@ -1,0 +1,6 @@
+namespace ZaldeTro.Core;
+
+public sealed class SystemClock : IClock
+{
+    public DateTimeOffset UtcNow => DateTimeOffset.UtcNow;
+}

@@ -1,0 +1,12 @@
+using System.Text.RegularExpressions;
+
+namespace ZaldeTro;
+
+public static partial class CaseCommandNormalization
+{
+    [GeneratedRegex(@"[^a-z0-9._]+|_+")]
+    private static partial Regex NowhereNoisePattern { get; }
+
+    [GeneratedRegex(@"\.{2,}")]
+    private static partial Regex ElisionPattern { get; }
+}
