@@ -41,3 +41,14 @@ public record DeviceMessage(
     DeviceState? State = null,
     DeviceCommand? Command = null,
     DeviceResult? Result = null);
+
+/// <summary>The hub's record of a device: what it said in its hello, whether it is connected, and its state.</summary>
+public record DeviceInfo(
+    string Id,
+    string Name,
+    string MacAddress,
+    bool Online,
+    DateTimeOffset? LastSeen,
+    List<DeviceDisplay> Displays,
+    List<DeviceApp> Apps,
+    DeviceState State);

@@ -30,3 +30,6 @@ public record RenamePlaythroughRequest(string Name);
 
 /// <summary>Makes another playthrough current. No-op if it already is.</summary>
 public record SelectPlaythroughRequest(Guid PlaythroughId);
+
+/// <summary>Copies a household member's playthrough into the caller's own under <paramref name="Name"/>.</summary>
+public record CopyPlaythroughRequest(string Name);

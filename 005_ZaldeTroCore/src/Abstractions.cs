@@ -125,7 +125,9 @@ public enum SaveStatus
     LocalOnly,
     NotSignedIn,
     WaitingForSignIn,
-    NotSetUp
+    NotSetUp,
+    SignedOut,
+    ServerChanged
 }
 
 /// <summary>Whether saves can be synced at all.</summary>
@@ -152,6 +154,12 @@ public interface IDwordSetting
 
     void Delete();
 }
+
+/// <summary>Windows' own controller navigation switch (HKLM ControllerToVKMapping Enabled).</summary>
+public interface IControllerNavigationSetting : IDwordSetting { }
+
+/// <summary>Game Bar's own Guide shortcut switch (HKCU GameBar UseNexusForGameBarEnabled).</summary>
+public interface IGameBarSetting : IDwordSetting { }
 
 /// <summary>Registers a program to open at every sign-in. The registry is Windows state and lives outside core.</summary>
 public interface IRunKey

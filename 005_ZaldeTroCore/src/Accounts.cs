@@ -59,6 +59,13 @@ public record AccountData(IReadOnlyList<Account> Accounts, string? CurrentKey);
 /// <param name="Config">The public parts of the server's configuration.</param>
 public record ServerInfo(string Url, ServerFeatures Features, ServerConfig Config);
 
+/// <summary>Statuses of <see cref="ApiResult{T}.Status"/> that are not the server's own.</summary>
+public static class ApiStatus
+{
+    /// <summary>The server could not be reached at all.</summary>
+    public const int Unreachable = 0;
+}
+
 /// <summary>The answer to one server request: a value, or why there is not one.</summary>
 /// <param name="Value">The server's answer, when it gave one.</param>
 /// <param name="Error">Why there is no answer, in words a person would use.</param>

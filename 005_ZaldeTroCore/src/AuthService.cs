@@ -22,7 +22,7 @@ public sealed class AuthService
     public Task<ApiResult<LoginResponse>> LoginAsync(string serverUrl, string email, string password, CancellationToken ct)
     {
         if (email.Trim().Length == 0 || password.Length == 0)
-            return Task.FromResult(ApiResult<LoginResponse>.Fail("Enter your email and password.", statusCode: 0));
+            return Task.FromResult(ApiResult<LoginResponse>.Fail("Enter your email and password.", status: 0));
 
         var request = new LoginRequest(email.Trim(), password, DeviceName.For(_channel));
         return _api.PostAsync<LoginResponse>(serverUrl + "/api/auth/login", request, token: null, ct);

@@ -7,4 +7,12 @@ namespace ZaldeTro.Core;
 /// </summary>
 public sealed class CartridgeLifecycle(CartridgeLayout layout, TelevisionSwitch television)
 {
+    /// <summary>Applies the layout for opening or closing and switches the television; true when
+    /// the layout changed, so the window is shown again on it.</summary>
+    public async Task<bool> SwitchAsync(bool on, string? displayId, CancellationToken ct = default)
+    {
+        var changed = await layout.ApplyAsync(on, displayId, ct);
+        await television.SwitchAsync(on, displayId, ct);
+        return changed;
+    }
 }

@@ -97,7 +97,7 @@ public sealed class ConflictResolver
         }
 
         return outcome.Status == ApiStatus.Unreachable
-            ? new SendResult(SendStatus.Unreachable, null, 0, null)
+            ? new SendResult(SendStatus.Offline, null, 0, null)
             : null;
     }
 

@@ -24,7 +24,7 @@ public sealed class HubApi
 
     public HubApi(HttpClient http) => _http = http;
 
-    public Task<ApiResult<T>> GetAsync<T>(string url, string token, TimeSpan? timeout, CancellationToken ct) =>
+    public Task<ApiResult<T>> GetAsync<T>(string url, string? token = null, TimeSpan? timeout = null, CancellationToken ct = default) =>
         SendJsonAsync<T>(new(HttpMethod.Get, url, token, timeout), body: null, ct);
 
     public Task<ApiResult<T>> PostAsync<T>(string url, object? body, string? token, CancellationToken ct) =>
@@ -83,14 +83,14 @@ public sealed class HubApi
             }
             catch (OperationCanceledException) when (!ct.IsCancellationRequested)
             {
-                return ApiResult<T>.Fail(Unreachable, statusCode: 0);   // our time limit, not the caller's cancellation
+                return ApiResult<T>.Fail(Unreachable, status: 0);   // our time limit, not the caller's cancellation
             }
             catch (Exception e) when (e is HttpRequestException or JsonException or NotSupportedException or IOException)
             {
                 // An unparseable body — including a charset the decoder cannot read — targets the
                 // protocol: it is the same mismatch as a missing field, not a network fault.
                 var protocol = e is JsonException or NotSupportedException;
-                return ApiResult<T>.Fail(protocol ? NotUnderstood : Unreachable, statusCode: 0);
+                return ApiResult<T>.Fail(protocol ? NotUnderstood : Unreachable, status: 0);
             }
         }
         finally
@@ -108,7 +108,7 @@ public sealed class HubApi
             return ApiResult<T>.Ok((T)(object)true);   // a 204 advertises nothing to decode
 
         var body = await response.Content.ReadFromJsonAsync<T>(ContractJson.Options, ct);
-        return body is null ? ApiResult<T>.Fail(NotUnderstood, statusCode: 0) : ApiResult<T>.Ok(body);
+        return body is null ? ApiResult<T>.Fail(NotUnderstood, status: 0) : ApiResult<T>.Ok(body);
     }
 
     private static async Task<string> ErrorOfAsync(HttpResponseMessage response, CancellationToken ct)

@@ -79,7 +79,7 @@ public sealed class LudusaviRunner : ILudusavi
         {
             return BackupOutcome.NothingToBackUp;
         }
-        return LudusaviOutput.Processed(output, source.ManifestName) ? BackupOutcome.BackedUp : BackupOutcome.Failed;
+        return LudusaviOutput.Processed(output, source.ManifestName) ? BackupOutcome.Done : BackupOutcome.Failed;
     }
 
     private async Task<bool> RestoreNowAsync(Game game, SaveSource source, string folder, CancellationToken ct)

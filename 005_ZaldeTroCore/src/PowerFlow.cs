@@ -46,7 +46,7 @@ public sealed class PowerFlow(GameCloser closer, IPowerActions power)
         PowerAction action, PowerQuestion question, Action<string> status, CancellationToken ct)
     {
         var closed = await closer.CloseAsync(question.Game, status, ct);
-        if (closed != CloseOutcome.Closed)
+        if (closed != CloseOutcome.Done)
         {
             return Failure(closed, question.Game?.Game.Title ?? "The game");
         }

@@ -1,15 +1,5 @@
 namespace ZaldeTro.Core;
 
-/// <summary>Where a profile should send the player next, in one decision.</summary>
-public enum AccessStep
-{
-    Play,
-    SignIn,
-    PinOnline,
-    PinOffline,
-    Connect,
-}
-
 /// <summary>The one decision of how a profile may be opened.</summary>
 public static class ProfileAccess
 {

@@ -33,7 +33,7 @@ public sealed class ProfileSelection
     public async Task<Profile?> CurrentAsync(CancellationToken ct)
     {
         Account? account = await CurrentAccountAsync(ct);
-        return account is null ? null : new Profile(account.ProfileId, account.Name, SystemProfile.Ordinary);
+        return account is null ? null : new Profile(account.ProfileId, account.Name, 0);
     }
 
     /// <summary>Makes one household member the current account and remembers their

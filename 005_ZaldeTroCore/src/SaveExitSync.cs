@@ -15,4 +15,21 @@ public sealed class SaveExitSync(
     SaveUploader uploader,
     PlaytimeSync playtime)
 {
+    /// <summary>Uploads the save the game left and adds the session's time to the playthrough.</summary>
+    public async Task<ExitOutcome> ExitAsync(GameLaunch launch, GameSession session, CancellationToken ct)
+    {
+        var resolved = await resolver.ResolveAsync(launch.OwnerId, launch.Game, ct);
+        if (resolved.Context is not { } context)
+        {
+            return new ExitOutcome(resolved.Availability, false);
+        }
+
+        if (await planner.PlanAsync(context, ct) is { } plan)
+        {
+            await uploader.UploadAsync(context, plan, ct);
+        }
+
+        await playtime.AddAsync(context.Account, launch.Game.Id, session, ct);
+        return new ExitOutcome(resolved.Availability, launch.GroupId is not null);
+    }
 }

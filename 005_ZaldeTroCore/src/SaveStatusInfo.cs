@@ -13,6 +13,8 @@ public record SaveStatusInfo(SaveStatus Status, SaveContext? Context)
         SaveStatus.WaitingToSync => "Waiting to sync",
         SaveStatus.NotSignedIn => "Not signed in",
         SaveStatus.WaitingForSignIn => "Saves waiting to be sent",
+        SaveStatus.SignedOut => "Signed out",
+        SaveStatus.ServerChanged => "Server changed",
         _ => "Not set up",
     };
 
@@ -23,6 +25,8 @@ public record SaveStatusInfo(SaveStatus Status, SaveContext? Context)
         SaveStatus.WaitingToSync => "Waiting for the server. Saves sync when it is back.",
         SaveStatus.NotSignedIn => "Not signed in on this PC. Saves are kept here and sent after signing in online with the PIN.",
         SaveStatus.WaitingForSignIn => "Saves are kept on this PC and sent the next time this profile signs in online with its PIN.",
+        SaveStatus.SignedOut => "This profile is signed out. Sign in again to sync its saves.",
+        SaveStatus.ServerChanged => "This profile's account is on another server now. Sign in there to sync its saves.",
         _ => null,
     };
 }

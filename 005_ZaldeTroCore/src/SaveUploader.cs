@@ -46,7 +46,7 @@ public sealed class SaveUploader
 
         var pending = new PendingUpload(
             context.Game.Id, plan.PlaythroughId, plan.Name, plan.BaseRevision,
-            save.ZipPath, save.Sha256, save.ContentHash, DateTimeOffset.MinValue, BaseHash: plan.BaseHash);
+            save.ZipPath, save.Sha256, save.ContentHash, DateTimeOffset.MinValue, BaseContentHash: plan.BaseHash);
 
         var result = await _queue.SendNowAsync(context.Account, pending, ct);
         return result.Status switch

@@ -17,7 +17,7 @@ public sealed class SystemConfigService
         _api.GetAsync<SystemConfig>(admin, "/api/system-config", ct);
 
     public Task<ApiResult<SystemConfig>> SaveAsync(Account admin, SystemConfig config, CancellationToken ct) =>
-        _api.PutAsync(admin, "/api/system-config", config, ct);
+        _api.PutAsync<SystemConfig>(admin, "/api/system-config", config, ct);
 
     public Task<ApiResult<ConnectionTestResult>> TestHomeAssistantAsync(Account admin, HomeAssistantConfig config, CancellationToken ct) =>
         _api.PostAsync<ConnectionTestResult>(admin, "/api/admin/home-assistant/test", config, ct);

@@ -31,6 +31,15 @@ public sealed partial class VersionStore(DataLocation location, SaveWorkFolder w
         return best;
     }
 
+    /// <summary>Keeps a queued or downloaded zip under its version; null when it could not.</summary>
+    public async Task<string?> StoreAsync(VersionKey key, string path, CancellationToken ct)
+    {
+        var target = (await location.ActiveAsync(ct)).VersionFile(key.PlaythroughId, key.Revision, key.Sha256);
+        await WriteAsync(path, target, key.Sha256, ct);
+        work.Remove(path);
+        return File.Exists(target) ? target : null;
+    }
+
     private async Task WriteAsync(string source, string target, string sha256, CancellationToken ct)
     {
         try
