@@ -16,13 +16,14 @@ public sealed partial class CartridgeView : UserControl
     private Window? _window;
     private bool _started;
 
-    public CartridgeView()
+    public CartridgeView(MainViewModel model, InputRouter router, WindowBehaviors behaviors)
     {
         InitializeComponent();
 
-        _model = Shell.Instance.Services.GetService<MainViewModel>()!;
-        _router = Shell.Instance.Services.GetService<InputRouter>()!;
-        _behaviors = Shell.Instance.Services.GetService<WindowBehaviors>()!;
+        _model = model;
+        _router = router;
+        _behaviors = behaviors;
+        DataContext = model;
 
         AttachedToVisualTree += OnAttached;
         DetachedFromVisualTree += OnDetached;

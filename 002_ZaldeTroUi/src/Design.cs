@@ -116,3 +116,7 @@ public static class RoleSpecs
         new("tile", InteractionRole.Tile, false, "-", "Selected/Dark"),
     ];
 }
+
+public enum InteractionRole { Action, Nav, Choice, Row, MenuItem, Field, Link, Tile }
+
+public enum InteractionState { Rest, Hover, Pressed, Focus, Chosen, Disabled }

@@ -4,7 +4,9 @@ using System.Linq;
 
 namespace ZaldeTro.Ui;
 
-public enum KeyboardActionKind { Type, Backspace, CaretLeft, CaretRight, Done }
+public enum KeyboardActionKind { Character, Delete, Left, Right, Close }
+public enum KeyboardKeyKind { Character, Symbols, Shift, Space, CaretLeft, CaretRight, Backspace, Done }
+public enum ShiftMode { Off, Once, Caps }
 public sealed record KeyboardAction(KeyboardActionKind Kind, string Text = "");
 public sealed record KeyboardKey(string Label, KeyboardKeyKind Kind, double Width = 80);
 
@@ -106,15 +108,15 @@ public sealed class KeyboardState
             case KeyboardKeyKind.Space: return Type(" ");
             case KeyboardKeyKind.Symbols: Symbols = !Symbols; return null;
             case KeyboardKeyKind.Shift: Shift = (ShiftMode)(((int)Shift + 1) % 3); return null;
-            case KeyboardKeyKind.Backspace: return new(KeyboardActionKind.Backspace);
-            case KeyboardKeyKind.CaretLeft: return new(KeyboardActionKind.CaretLeft);
-            case KeyboardKeyKind.CaretRight: return new(KeyboardActionKind.CaretRight);
-            default: return new(KeyboardActionKind.Done);
+            case KeyboardKeyKind.Backspace: return new(KeyboardActionKind.Delete);
+            case KeyboardKeyKind.CaretLeft: return new(KeyboardActionKind.Left);
+            case KeyboardKeyKind.CaretRight: return new(KeyboardActionKind.Right);
+            default: return new(KeyboardActionKind.Close);
         }
     }
     KeyboardAction? Type(string text)
     {
         if (Shift == ShiftMode.Once) Shift = ShiftMode.Off;
-        return new(KeyboardActionKind.Type, text);
+        return new(KeyboardActionKind.Character, text);
     }
 }

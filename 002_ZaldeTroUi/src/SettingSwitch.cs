@@ -11,16 +11,16 @@ namespace ZaldeTro.Ui;
 public class SettingSwitch : ToggleButton
 {
 	public static readonly StyledProperty<string?> TitleProperty =
-		AvaloniaProperty.Register<SettingSwitch, string?>(nameof(Title));
+		SettingControl.TitleProperty.AddOwner<SettingSwitch>();
 
 	public static readonly StyledProperty<string?> SubtitleProperty =
-		AvaloniaProperty.Register<SettingSwitch, string?>(nameof(Subtitle));
+		SettingControl.SubtitleProperty.AddOwner<SettingSwitch>();
 
 	public static readonly StyledProperty<bool?> SavedValueProperty =
 		AvaloniaProperty.Register<SettingSwitch, bool?>(nameof(SavedValue));
 
 	public static readonly StyledProperty<bool> IsEditedProperty =
-		AvaloniaProperty.Register<SettingSwitch, bool>(nameof(IsEdited));
+		SettingControl.IsEditedProperty.AddOwner<SettingSwitch>();
 
 	public string? Title
 	{

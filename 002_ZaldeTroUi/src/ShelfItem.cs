@@ -3,6 +3,7 @@ using System;
 using Avalonia;
 using Avalonia.Animation;
 using Avalonia.Animation.Easings;
+using Avalonia.Controls;
 using Avalonia.Layout;
 using Avalonia.VisualTree;
 

@@ -26,7 +26,7 @@ namespace ZaldeTro.Cartridge.Controls
 
     public void StartInput(Window window)
     {
-      _poller.Start(window, () => _mode.Mode == AppMode.CartridgeSandsSlate);
+      _poller.Start(window, () => _mode.Mode == AppMode.Cartridge);
     }
 
     private readonly GamepadPoller _poller;

@@ -16,7 +16,7 @@ namespace ZaldeTro.Cartridge.Input
 
     public void ObserveUsed(ControllerPad pad)
     {
-      InputFamily family = pad.Kind == ControllerKind.Console ? InputFamily.Nintendo : InputFamily.Xbox;
+      InputFamily family = pad.Kind == ControllerKind.Switch ? InputFamily.Nintendo : InputFamily.Xbox;
       if (family == Current)
         return;
       Current = family;

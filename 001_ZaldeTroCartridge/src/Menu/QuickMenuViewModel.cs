@@ -112,7 +112,7 @@ public sealed partial class QuickMenuViewModel : ObservableObject
 				Item("exit", "Exit Cartridge", ExitAsync),
 				PowerItem(PowerAction.Restart),
 				PowerItem(PowerAction.Sleep),
-				PowerItem(PowerAction.Shutdown),
+				PowerItem(PowerAction.ShutDown),
 			},
 			focus);
 		_onMain = true;

@@ -110,9 +110,10 @@ public sealed partial class GameViewModel : ScreenViewModel
 
     private async Task LoadSavesAsync()
     {
-        var info = await _page.PageAsync(_card.Game, Lifetime);
-        Playthrough = GamePageText.Playthrough(info.Lifetime);
-        SaveLine = info.LastSaved == null ? null : SavesText.LastSaved(info.LastSaved.Value);
-        CanOpenSaves = info.SavesAvailable;
+        var info = await _page.LoadAsync(_card.Game, Lifetime);
+        Playthrough = info.Playthrough ?? string.Empty;
+        SaveLine = info.SaveLine;
+        CanOpenSaves = info.CanOpenSaves;
+        Notice = info.Notice;
     }
 }

@@ -55,7 +55,7 @@ public sealed partial class PinScreenViewModel : ScreenViewModel
     public string Title => $"Enter PIN for {_prompt.Choice.Name}";
 
     public string Subtitle =>
-        _prompt.Step == AccessStep.Offline
+        _prompt.Step == AccessStep.PinOffline
             ? "No connection to the server. Saves are kept on this PC and sent when you sign in online."
             : "Type your 4-digit PIN to sign in on this PC.";
 

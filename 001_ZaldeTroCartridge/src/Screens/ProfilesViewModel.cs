@@ -132,7 +132,7 @@ public sealed partial class ProfilesViewModel : ScreenViewModel
         Message = choice.HasSession ? string.Empty : "Checking the server...";
 
         var step = await _entry.BeginAsync(choice, Lifetime);
-        Message = step == AccessStep.Nudged
+        Message = step == AccessStep.Connect
             ? $"Connect to the server to sign in as {choice.Name}."
             : string.Empty;
 

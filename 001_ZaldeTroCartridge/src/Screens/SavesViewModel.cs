@@ -51,19 +51,19 @@ public sealed partial class SavesViewModel : SaveListViewModel
         foreach (var playthrough in list.Playthroughs)
             Choices.Add(new SaveChoice(playthrough.Id.ToString(), playthrough.Name,
                 SaveListViewModel.Detail(playthrough.LastPlayed, playthrough.PlayedSeconds),
-                isCurrent: playthrough.Id == list.CurrentId,
-                isNew: false, ChooseCommand));
+                IsCurrent: playthrough.Id == list.CurrentId,
+                IsNew: false, ChooseCommand));
         Choices.Add(new SaveChoice(NewKey, "Start a new playthrough", string.Empty,
-            isCurrent: false, isNew: true, ChooseCommand));
+            IsCurrent: false, IsNew: true, ChooseCommand));
         _others = await copy.OthersAsync(card.Game, Lifetime);
         foreach (var other in _others)
             Choices.Add(new SaveChoice(CopyPrefix + other.Key, "Copy from " + other.Name,
-                string.Empty, isCurrent: false, isNew: false, ChooseCommand));
+                string.Empty, IsCurrent: false, IsNew: false, ChooseCommand));
         // copy one of your own profiles' saves
         _own = await copy.OwnAsync(card.Game, Lifetime);
         if (_own is not null)
             Choices.Add(new SaveChoice(OwnKey, "Copy one of yours", string.Empty,
-                isCurrent: false, isNew: false, ChooseCommand));
+                IsCurrent: false, IsNew: false, ChooseCommand));
         FocusKey ??= list.CurrentId?.ToString() ?? NewKey;
     }
 

@@ -20,9 +20,9 @@ public sealed class PickNavigation
 
     public Task OpenAsync(ProfileChoice choice, AccessStep step) => step switch
     {
-        AccessStep.Enter => FinishAsync(prompts: 0),
+        AccessStep.Play => FinishAsync(prompts: 0),
         AccessStep.SignIn => _navigator.PushAsync<SignInPromptViewModel>(choice),
-        AccessStep.Change or AccessStep.Pin => _navigator.PushAsync<PinScreenViewModel>(new PinPrompt(choice, step)),
+        AccessStep.PinOnline or AccessStep.PinOffline => _navigator.PushAsync<PinScreenViewModel>(new PinPrompt(choice, step)),
         _ => Task.CompletedTask
     };
 

@@ -17,7 +17,8 @@ public sealed class PinFlow
 
     public async Task<PinOutcome> SubmitAsync(PinPrompt prompt, string pin, CancellationToken ct)
     {
-        var outcome = await _pins.CheckAsync(prompt.Choice, pin, changeAfter: prompt.Step == AccessStep.Change, ct);
+        var outcome = await _pins.CheckAsync(prompt.Choice, pin, online: prompt.Step == AccessStep.PinOnline, ct)
+            ?? new PinOutcome(PinResult.Unavailable, $"Connect to the server to sign in as {prompt.Choice.Name}.");
         if (outcome.IsAccepted)
             await _entry.ActivateAsync(prompt.Choice with { Account = outcome.Account ?? prompt.Choice.Account }, ct);
         return outcome;

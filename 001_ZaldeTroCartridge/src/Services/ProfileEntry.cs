@@ -26,7 +26,7 @@ public sealed class ProfileEntry
     public async Task<AccessStep> BeginAsync(ProfileChoice choice, CancellationToken ct)
     {
         var step = await _opener.StepForAsync(choice, ct);
-        if (step == AccessStep.Enter) await ActivateAsync(choice, ct);
+        if (step == AccessStep.Play) await ActivateAsync(choice, ct);
         return step;
     }
 
