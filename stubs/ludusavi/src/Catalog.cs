@@ -8,15 +8,16 @@ namespace ZaldeTro.Ludusavi;
 public sealed record Config(List<Root>? Roots, List<CustomGame>? CustomGames, ManifestSwitch? Manifest)
 {
     private static readonly JsonSerializerOptions Options = new(JsonSerializerDefaults.Web);
+    private static readonly Config Empty = new(null, null, null);
 
     public static Config Read(string folder)
     {
         string file = Path.Combine(folder, "config.yaml");
         try
         {
-            return File.Exists(file) ? JsonSerializer.Deserialize<Config>(File.ReadAllText(file), Options)! : new(null, null, null);
+            return File.Exists(file) ? JsonSerializer.Deserialize<Config>(File.ReadAllText(file), Options) ?? Empty : Empty;
         }
-        catch (Exception e) when (e is JsonException or IOException or UnauthorizedAccessException or NullReferenceException)
+        catch (Exception e) when (e is JsonException or IOException or UnauthorizedAccessException)
         {
             throw new StubException($"cannot read the config {file}: {e.Message}");
         }

@@ -35,9 +35,10 @@ public static class Yaml
                 open.Pop();
             }
             // A list item is opened but not kept, so the lines under it land nowhere.
-            var node = content.StartsWith('-') ? new YamlNode() : Entry(content, out string key);
+            var node = new YamlNode();
             if (!content.StartsWith('-'))
             {
+                node = Entry(content, out string key);
                 open.Peek().Node.Children[key] = node;
             }
             open.Push((indent, node));
