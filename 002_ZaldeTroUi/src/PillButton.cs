@@ -12,6 +12,9 @@ public class PillButton : Button
 /// <summary>A pill-shaped text field; the pad's accept opens the on-screen keyboard on it.</summary>
 public class PillTextBox : TextBox
 {
+    // Fluent's TextBox theme, dressed by the styles' TextBox.pill (type selectors see only the style key).
+    public PillTextBox() => Classes.Add("pill");
+
     protected override Type StyleKeyOverride => typeof(TextBox);
 }
 
