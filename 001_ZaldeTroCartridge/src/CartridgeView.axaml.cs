@@ -1,7 +1,6 @@
 using Avalonia.Controls;
 using ZaldeTro.Cartridge.Controls;
 using ZaldeTro.Cartridge.Input;
-using Microsoft.Extensions.DependencyInjection;
 
 namespace ZaldeTro.Cartridge;
 

@@ -29,6 +29,10 @@ public sealed partial class ProfilesViewModel : ScreenViewModel
 
     [ObservableProperty] private string _message = string.Empty;
 
+    // Set while a prompt this screen opened (PIN, sign-in) is on top: coming back from it
+    // must not start the turn over, or the profile the PIN just seated is dropped again.
+    private bool _prompted;
+
     public ProfilesViewModel(
         ProfileChoices choices,
         ProfileEntry entry,
@@ -60,10 +64,12 @@ public sealed partial class ProfilesViewModel : ScreenViewModel
 
     public override async Task ActivateAsync()
     {
-        if (!_entry.Turns.IsJoining)
+        if (!_entry.Turns.IsJoining && !_prompted)
         {
             _entry.Turns.StartOver();
         }
+
+        _prompted = false;
 
         IsJoining = _entry.Turns.IsJoining;
         Message = string.Empty;
@@ -136,6 +142,7 @@ public sealed partial class ProfilesViewModel : ScreenViewModel
             ? $"Connect to the server to sign in as {choice.Name}."
             : string.Empty;
 
+        _prompted = step is AccessStep.SignIn or AccessStep.PinOnline or AccessStep.PinOffline;
         await _navigation.OpenAsync(choice, step);
     }
 
