@@ -17,8 +17,16 @@ public sealed class AppUpdater
         this.channel = channel;
         if (channel.UpdateFeedUrl is { } feed)
         {
-            var probe = new UpdateManager(new SimpleWebSource(feed));
-            manager = probe.IsInstalled ? probe : null;
+            // Without VelopackApp having run (not installed, or not on Windows) there is nothing to update.
+            try
+            {
+                var probe = new UpdateManager(new SimpleWebSource(feed));
+                manager = probe.IsInstalled ? probe : null;
+            }
+            catch (InvalidOperationException)
+            {
+                manager = null;
+            }
         }
     }
 
