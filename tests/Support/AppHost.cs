@@ -1,0 +1,28 @@
+using Microsoft.Extensions.DependencyInjection;
+using ZaldeTro.App;
+using ZaldeTro.Core;
+
+namespace ZaldeTro.Tests.Support;
+
+/// <summary>The service provider as <see cref="AppComposition.Build(AppChannel, AppDataPaths)"/> makes it, over a temporary data folder.</summary>
+public sealed class AppHost : IDisposable
+{
+    public AppHost()
+    {
+        Root = Directory.CreateTempSubdirectory("zaldetro-app-").FullName;
+        Paths = new AppDataPaths(Path.Combine(Root, "data"), Path.Combine(Root, "saves"));
+        Services = AppComposition.Build(AppChannel.Prod, Paths);
+    }
+
+    public string Root { get; }
+    public AppDataPaths Paths { get; }
+    public ServiceProvider Services { get; }
+
+    public T Get<T>() where T : notnull => Services.GetRequiredService<T>();
+
+    public void Dispose()
+    {
+        Services.Dispose();
+        try { Directory.Delete(Root, true); } catch (IOException) { }
+    }
+}
