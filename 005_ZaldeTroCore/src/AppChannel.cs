@@ -97,6 +97,6 @@ public sealed class AppDataPaths
     public string DisplayMemoryFile => Path.Combine(Root, "display-before-cartridge.json");
 
     public static AppDataPaths For(AppChannel channel) => new(
-        Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), channel.DataFolderName),
-        Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), $"{channel.DataFolderName}-Saves"));
+        Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.DoNotVerify), channel.DataFolderName),
+        Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.DoNotVerify), $"{channel.DataFolderName}-Saves"));
 }

@@ -20,6 +20,11 @@ public static class KitServices
         services.AddSingleton<ControllerTicker>();
         services.AddSingleton<DeviceHost>();
         services.AddSingleton<WindowsPowerEvents>();
+        services.AddSingleton<KitPage, SignInViewModel>();
+        services.AddSingleton<KitPage, AccountsViewModel>();
+        services.AddSingleton<KitPage, SettingsViewModel>();
+        services.AddSingleton<KitPage, GamesViewModel>();
+        services.AddSingleton<KitFilePicker>();
 
         // The platform seams.
         services.AddSingleton<IDevicePlatform, WindowsDevicePlatform>();

@@ -1,0 +1,142 @@
+using Avalonia.Controls;
+using Avalonia.Headless.XUnit;
+using Avalonia.LogicalTree;
+using ZaldeTro.App.Shell;
+using ZaldeTro.Contracts;
+using ZaldeTro.Core;
+using ZaldeTro.Kit;
+using ZaldeTro.Tests.Support;
+using ZaldeTro.Ui;
+
+namespace ZaldeTro.Tests.Kit;
+
+public class SettingsPageTests
+{
+    [AvaloniaFact]
+    public async Task A_changed_switch_is_saved_and_applied()
+    {
+        using var host = new AppHost();
+        var page = await OpenAsync(host);
+
+        page.StartWithSystem.Value = true;
+        page.RunInBackground.Value = false;
+        await page.SaveCommand.ExecuteAsync(null);
+
+        Assert.False((await host.Get<SettingsStore>().LoadAsync(default)).RunInBackground);
+        Assert.False(host.Get<PcSettingsApplier>().RunInBackground);
+        Assert.Equal($"\"{Environment.ProcessPath}\" --background", host.Get<IRunKey>().Read("ZaldeTro"));
+        Assert.False(page.RunInBackground.Saved);
+        host.Get<IRunKey>().Delete("ZaldeTro");
+    }
+
+    [AvaloniaFact]
+    public async Task The_search_hides_the_accordions_that_do_not_match()
+    {
+        using var host = new AppHost();
+        var view = new SettingsView { DataContext = await OpenAsync(host) };
+        new Window { Content = view }.Show();
+
+        ((SettingsViewModel)view.DataContext).Query = "guide";
+
+        var shown = view.GetLogicalDescendants().OfType<SettingsAccordion>().Where(a => a.IsVisible).Select(a => a.Title);
+        Assert.Equal(["Controller"], shown);
+    }
+
+    [AvaloniaFact]
+    public async Task A_display_s_name_and_TV_are_saved()
+    {
+        using var hub = new HubStandIn();
+        using var host = new AppHost();
+        await SignInWithTvAsync(host, hub.Url);
+        var page = await OpenAsync(host);
+
+        var display = page.Displays[0];
+        display.Name = "Den";
+        display.Tv.Value = "Den Tv";
+        await Until(() => !page.IsBusy);
+        await page.SaveCommand.ExecuteAsync(null);
+
+        var saved = await host.Get<SettingsStore>().LoadAsync(default);
+        Assert.Equal("Den", saved.DisplayNames[display.Display.Id]);
+        Assert.Equal(new DisplayTelevision("media_player.den_tv", ""), saved.DisplayTelevisions[display.Display.Id]);
+        Assert.Equal("Den", page.Displays[0].Display.Label);
+    }
+
+    [AvaloniaFact]
+    public async Task The_window_mode_chosen_is_what_the_Cartridge_window_uses_next()
+    {
+        using var host = new AppHost();
+        var page = await OpenAsync(host);
+
+        page.WindowMode.Value = "Borderless, the size of the display";
+        await page.SaveCommand.ExecuteAsync(null);
+        await host.Get<IAppModeSwitcher>().EnterCartridgeAsync();
+
+        var window = host.Get<ShellWindow>();
+        await Until(() => window.WindowDecorations == WindowDecorations.None);
+        Assert.Equal(WindowState.Normal, window.WindowState);
+    }
+
+    [AvaloniaFact]
+    public async Task Opening_the_Cartridge_at_start_opens_it_at_the_next_start_even_without_autostart()
+    {
+        using var host = new AppHost();
+        var page = await OpenAsync(host);
+
+        page.OpenAtStart.Value = true;
+        await page.SaveCommand.ExecuteAsync(null);
+        var shell = host.Get<AppShell>();
+        await shell.StartAsync([]);
+
+        Assert.Equal(AppMode.Cartridge, host.Get<IAppModeSwitcher>().Mode);
+        await shell.StopAsync();
+    }
+
+    [AvaloniaFact]
+    public async Task An_offline_display_is_forgotten_only_on_the_second_press()
+    {
+        using var host = new AppHost();
+        await host.Get<SettingsStore>().SaveAsync(AppSettings.Default with
+        {
+            KnownDisplays = [new KnownDisplay("Old TV", "Old TV", "1920x1080")],
+            DisplayNames = new Dictionary<string, string> { ["Old TV"] = "Den" },
+        }, default);
+        var page = await OpenAsync(host);
+        var old = page.Displays.Single(d => d.Display.Id == "Old TV");
+
+        await page.ForgetCommand.ExecuteAsync(old);
+        Assert.Contains(page.Displays, d => d.Display.Id == "Old TV");
+        await page.ForgetCommand.ExecuteAsync(old);
+
+        Assert.DoesNotContain(page.Displays, d => d.Display.Id == "Old TV");
+        Assert.Empty((await host.Get<SettingsStore>().LoadAsync(default)).DisplayNames);
+    }
+
+    // The page as the app builds it, opened under the main window, whose screens are the displays.
+    private static async Task<SettingsViewModel> OpenAsync(AppHost host)
+    {
+        host.Get<ShellWindow>().Show();
+        var page = host.Get<IEnumerable<KitPage>>().OfType<SettingsViewModel>().Single();
+        await page.ActivateAsync();
+        return page;
+    }
+
+    // Signs in as the hub's administrator and gives the hub a TV, as its Home Assistant settings do.
+    private static async Task SignInWithTvAsync(AppHost host, string hubUrl)
+    {
+        var auth = host.Get<AuthService>();
+        await auth.SignUpAdminAsync(hubUrl, new AdminSignUpRequest("ann@example.test", "Ann", "Den-Pass-1234"), default);
+        var login = await auth.LoginAsync(hubUrl, "ann@example.test", "Den-Pass-1234", default);
+        var admin = await host.Get<SignInService>().RememberAsync(hubUrl, login.Value!, default);
+        await host.Get<ServerConfigStore>().SaveAsync(admin, c => ApiResult<SystemConfig>.Ok(c with
+        {
+            HomeAssistant = c.HomeAssistant with { Enabled = true, BaseUrl = "http://127.0.0.1:8123", Token = "t", TvEntityId = "media_player.den_tv" },
+        }), default);
+    }
+
+    private static async Task Until(Func<bool> done)
+    {
+        for (var i = 0; i < 200 && !done(); i++) await Task.Delay(20);
+        Assert.True(done());
+    }
+}
