@@ -81,7 +81,7 @@ public sealed partial class AccountsViewModel(
                 return await ReadAsync(Lifetime);
             }
             // The Kit reloaded this page while it was reading (a change of account does): read again.
-            catch (OperationCanceledException) when (false) { }
+            catch (OperationCanceledException) when (!Lifetime.IsCancellationRequested) { }
         }
     }
 
