@@ -22,6 +22,7 @@ public static class KitServices
         services.AddSingleton<WindowsPowerEvents>();
         services.AddSingleton<KitPage, SignInViewModel>();
         services.AddSingleton<KitPage, AccountsViewModel>();
+        services.AddSingleton<KitPage, AdminViewModel>();
         services.AddSingleton<KitPage, SettingsViewModel>();
         services.AddSingleton<KitPage, GamesViewModel>();
         services.AddSingleton<KitFilePicker>();
