@@ -107,7 +107,7 @@ public sealed class SaveQueue
         if (!result.Advances || result.PlaythroughId is not Guid id) return;
         for (var i = 0; i < waiting.Count; i++)
         {
-            if (waiting[i].PlaythroughId != (done.PlaythroughId ?? id)) continue;
+            if (waiting[i].GameId != done.GameId || (waiting[i].PlaythroughId ?? id) != (done.PlaythroughId ?? id)) continue;
 
             // Only move forward: a kept-both answer always re-anchors, otherwise only
             // uploads based on an older revision do.
