@@ -25,6 +25,7 @@ public static class KitServices
         services.AddSingleton<KitPage, AdminViewModel>();
         services.AddSingleton<KitPage, SettingsViewModel>();
         services.AddSingleton<KitPage, GamesViewModel>();
+        services.AddSingleton<KitPage, ButtonsViewModel>();
         services.AddSingleton<KitFilePicker>();
 
         // The platform seams.
