@@ -15,7 +15,6 @@ public sealed partial class AccountsViewModel(
     Lazy<KitViewModel> kit) : KitPage
 {
     private CancellationTokenSource? _wait;
-    private string? _armed;
 
     public override string Title => "Accounts";
 
@@ -73,7 +72,7 @@ public sealed partial class AccountsViewModel(
 
     protected override async Task<string?> LoadAsync()
     {
-        _armed = null;
+        Disarm();
         while (true)
         {
             try
@@ -193,20 +192,6 @@ public sealed partial class AccountsViewModel(
         Status = $"The session on {row.Session.DeviceName} is ended.";
         return await LoadAsync();
     });
-
-    // A destructive action takes a second press: the first only says what the second will do.
-    private bool Confirmed(string action, string warning)
-    {
-        Status = null;
-        if (_armed == action)
-        {
-            _armed = null;
-            return true;
-        }
-        _armed = action;
-        Status = warning;
-        return false;
-    }
 }
 
 /// <summary>One account on this PC.</summary>
