@@ -5,6 +5,7 @@ using ZaldeTro.Contracts;
 using ZaldeTro.Core;
 using ZaldeTro.Kit;
 using ZaldeTro.Tests.Support;
+using static ZaldeTro.Tests.Support.Steps;
 
 namespace ZaldeTro.Tests.Kit;
 
@@ -103,19 +104,10 @@ public class AdminPageTests
     // Ada, the hub's first admin, signed in on this PC through Core, and the page opened as her.
     private static async Task<AdminViewModel> OpenAsAdminAsync(AppHost host, string hubUrl)
     {
-        var auth = host.Get<AuthService>();
-        await auth.SignUpAdminAsync(hubUrl, new AdminSignUpRequest("ada@home.test", "Ada", Password), default);
-        var login = await auth.LoginAsync(hubUrl, "ada@home.test", Password, default);
-        await host.Get<SignInService>().RememberAsync(hubUrl, login.Value!, default);
+        await host.SignInAdminAsync(hubUrl, "ada@home.test", "Ada", Password);
         var page = host.Get<IEnumerable<KitPage>>().OfType<AdminViewModel>().Single();
         await page.ActivateAsync();
         Assert.Null(page.Error);
         return page;
-    }
-
-    private static async Task Until(Func<bool> done)
-    {
-        for (var i = 0; i < 500 && !done(); i++) await Task.Delay(20);
-        Assert.True(done());
     }
 }

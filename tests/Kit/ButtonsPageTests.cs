@@ -5,6 +5,7 @@ using ZaldeTro.Core;
 using ZaldeTro.Kit;
 using ZaldeTro.Kit.Device;
 using ZaldeTro.Tests.Support;
+using static ZaldeTro.Tests.Support.Steps;
 
 namespace ZaldeTro.Tests.Kit;
 
@@ -132,12 +133,6 @@ public class ButtonsPageTests
         return program;
     }
 
-    private static async Task Until(Func<Task<bool>> done)
-    {
-        for (var i = 0; i < 100 && !await done(); i++) await Task.Delay(100);
-        Assert.True(await done());
-    }
-
     /// <summary>The app's window and Kit, its first admin signed in on the Sign in page, its device link online on the hub, the Buttons page open.</summary>
     private sealed class LinkedPc(AppHost host, ButtonsViewModel page, Account admin, string id) : IAsyncDisposable
     {
@@ -151,13 +146,7 @@ public class ButtonsPageTests
         public static async Task<LinkedPc> StartAsync(AppHost host, HubStandIn hub)
         {
             host.Get<ShellWindow>();   // the displays are the window's screens
-            var kit = host.Get<KitViewModel>();
-            await kit.StartAsync();
-            var signIn = (SignInViewModel)kit.Current!;
-            signIn.ServerText = hub.Url;
-            await signIn.ContinueCommand.ExecuteAsync(null);
-            (signIn.Name, signIn.Email, signIn.Password, signIn.Confirm) = ("Ada", "ada@home.test", Password, Password);
-            await signIn.CreateAdminCommand.ExecuteAsync(null);
+            var kit = await SignUpOnKitAsync(host, hub.Url, "ada@home.test", Password);
             var admin = (await host.Get<ProfileSelection>().CurrentAccountAsync(default))!;
 
             await host.Get<DeviceHost>().StartAsync(default);

@@ -147,10 +147,7 @@ internal sealed class GamesPc : IDisposable
     /// <summary>Makes the hub's administrator and signs this PC in as them.</summary>
     public async Task<Account> SignInAsync(string hubUrl)
     {
-        var auth = Host.Get<AuthService>();
-        await auth.SignUpAdminAsync(hubUrl, new AdminSignUpRequest("ann@example.test", "Ann", "Quest-Pass-1234"), default);
-        var login = await auth.LoginAsync(hubUrl, "ann@example.test", "Quest-Pass-1234", default);
-        var account = await Host.Get<SignInService>().RememberAsync(hubUrl, login.Value!, default);
+        var account = await Host.SignInAdminAsync(hubUrl, "ann@example.test", "Ann", "Quest-Pass-1234");
         await Host.Get<ProfileSelection>().SelectAsync(account, default);
         ProfileId = account.ProfileId;
         return account;

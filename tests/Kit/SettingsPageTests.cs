@@ -6,6 +6,7 @@ using ZaldeTro.Contracts;
 using ZaldeTro.Core;
 using ZaldeTro.Kit;
 using ZaldeTro.Tests.Support;
+using static ZaldeTro.Tests.Support.Steps;
 using ZaldeTro.Ui;
 
 namespace ZaldeTro.Tests.Kit;
@@ -53,7 +54,7 @@ public class SettingsPageTests
         var display = page.Displays[0];
         display.Name = "Den";
         display.Tv.Value = "Den Tv";
-        await Until(() => !page.IsBusy);
+        await Until(() => !page.IsBusy, 200);
         await page.SaveCommand.ExecuteAsync(null);
 
         var saved = await host.Get<SettingsStore>().LoadAsync(default);
@@ -73,7 +74,7 @@ public class SettingsPageTests
         await host.Get<IAppModeSwitcher>().EnterCartridgeAsync();
 
         var window = host.Get<ShellWindow>();
-        await Until(() => window.WindowDecorations == WindowDecorations.None);
+        await Until(() => window.WindowDecorations == WindowDecorations.None, 200);
         Assert.Equal(WindowState.Normal, window.WindowState);
     }
 
@@ -124,19 +125,10 @@ public class SettingsPageTests
     // Signs in as the hub's administrator and gives the hub a TV, as its Home Assistant settings do.
     private static async Task SignInWithTvAsync(AppHost host, string hubUrl)
     {
-        var auth = host.Get<AuthService>();
-        await auth.SignUpAdminAsync(hubUrl, new AdminSignUpRequest("ann@example.test", "Ann", "Den-Pass-1234"), default);
-        var login = await auth.LoginAsync(hubUrl, "ann@example.test", "Den-Pass-1234", default);
-        var admin = await host.Get<SignInService>().RememberAsync(hubUrl, login.Value!, default);
+        var admin = await host.SignInAdminAsync(hubUrl, "ann@example.test", "Ann", "Den-Pass-1234");
         await host.Get<ServerConfigStore>().SaveAsync(admin, c => ApiResult<SystemConfig>.Ok(c with
         {
             HomeAssistant = c.HomeAssistant with { Enabled = true, BaseUrl = "http://127.0.0.1:8123", Token = "t", TvEntityId = "media_player.den_tv" },
         }), default);
-    }
-
-    private static async Task Until(Func<bool> done)
-    {
-        for (var i = 0; i < 200 && !done(); i++) await Task.Delay(20);
-        Assert.True(done());
     }
 }

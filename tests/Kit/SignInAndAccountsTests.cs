@@ -4,6 +4,7 @@ using ZaldeTro.Contracts;
 using ZaldeTro.Core;
 using ZaldeTro.Kit;
 using ZaldeTro.Tests.Support;
+using static ZaldeTro.Tests.Support.Steps;
 
 namespace ZaldeTro.Tests.Kit;
 
@@ -166,19 +167,7 @@ public class SignInAndAccountsTests
         Assert.Equal(2, page.Sessions.Count);
     }
 
-    // The Kit as the app builds it, its first admin created and signed in on the Sign in page.
-    private static async Task<KitViewModel> SignedUpAsync(AppHost host, HubStandIn hub)
-    {
-        var kit = host.Get<KitViewModel>();
-        await kit.StartAsync();
-        var page = (SignInViewModel)kit.Current!;
-        page.ServerText = hub.Url;
-        await page.ContinueCommand.ExecuteAsync(null);
-        (page.Name, page.Email, page.Password, page.Confirm) = ("Ada", Email, Password, Password);
-        await page.CreateAdminCommand.ExecuteAsync(null);
-        Assert.IsType<AccountsViewModel>(kit.Current);
-        return kit;
-    }
+    private static Task<KitViewModel> SignedUpAsync(AppHost host, HubStandIn hub) => SignUpOnKitAsync(host, hub.Url, Email, Password);
 
     // Ada makes Bo an account on the hub; Bo signs in on this PC through "Add an account".
     private static async Task<AccountsViewModel> AddMemberAsync(AppHost host, KitViewModel kit)
@@ -193,11 +182,5 @@ public class SignInAndAccountsTests
         (signIn.Email, signIn.Password) = ("bo@home.test", "Bo-Pass-1234");
         await signIn.SignInCommand.ExecuteAsync(null);
         return Assert.IsType<AccountsViewModel>(kit.Current);
-    }
-
-    private static async Task Until(Func<bool> done)
-    {
-        for (var i = 0; i < 500 && !done(); i++) await Task.Delay(20);
-        Assert.True(done());
     }
 }

@@ -1,5 +1,6 @@
 using Microsoft.Extensions.DependencyInjection;
 using ZaldeTro.App;
+using ZaldeTro.Contracts;
 using ZaldeTro.Core;
 
 namespace ZaldeTro.Tests.Support;
@@ -19,6 +20,15 @@ public sealed class AppHost : IDisposable
     public ServiceProvider Services { get; }
 
     public T Get<T>() where T : notnull => Services.GetRequiredService<T>();
+
+    /// <summary>Creates the hub's first admin and signs this PC in as them through Core.</summary>
+    public async Task<Account> SignInAdminAsync(string hubUrl, string email, string name, string password)
+    {
+        var auth = Get<AuthService>();
+        await auth.SignUpAdminAsync(hubUrl, new AdminSignUpRequest(email, name, password), default);
+        var login = await auth.LoginAsync(hubUrl, email, password, default);
+        return await Get<SignInService>().RememberAsync(hubUrl, login.Value!, default);
+    }
 
     public void Dispose()
     {
