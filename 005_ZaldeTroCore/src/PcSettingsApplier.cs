@@ -15,8 +15,6 @@ public sealed class PcSettingsApplier(SettingsStore settings, AutostartService a
 {
     public bool RunInBackground { get; private set; } = true;
 
-    public bool OpenCartridgeAtStartup { get; private set; }
-
     public async Task ChangeAsync(Func<AppSettings, AppSettings> change, CancellationToken ct)
     {
         await settings.UpdateAsync(change, ct);
@@ -33,7 +31,6 @@ public sealed class PcSettingsApplier(SettingsStore settings, AutostartService a
     {
         var current = await settings.LoadAsync(ct);
         RunInBackground = current.RunInBackground;
-        OpenCartridgeAtStartup = current.OpenCartridgeAtStartup;
         autostart.MigrateOldValue();
         features.Apply(current);
         if (autostart.IsEnabled)

@@ -99,9 +99,10 @@ public sealed class SaveQueue
         await _zips.DoneAsync(item, result, ct);
     }
 
-    /// <summary>Carry an accepted save's content hash onto the playthrough's anchor, and -
-    /// when the server continued the id on a new name - re-name the still-waiting uploads
-    /// of that playthrough to match.</summary>
+    /// <summary>Carry an accepted save's content hash onto the playthrough's anchor for the
+    /// still-waiting uploads of the same game that are on that playthrough, or on none yet (the
+    /// game's first upload made it), and move them onto it - re-named to match when the server
+    /// continued the id on a new name.</summary>
     private static void ContinueOn(List<PendingUpload> waiting, PendingUpload done, SendResult result)
     {
         if (!result.Advances || result.PlaythroughId is not Guid id) return;

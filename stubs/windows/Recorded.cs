@@ -1,3 +1,4 @@
+// Part of the Windows stand-ins: the record each recording stand-in here keeps of what it was asked.
 namespace ZaldeTro.WindowsStandIns;
 
 /// <summary>

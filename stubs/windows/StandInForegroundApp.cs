@@ -3,18 +3,10 @@ using ZaldeTro.Core;
 
 namespace ZaldeTro.WindowsStandIns;
 
-/// <summary>Reports <see cref="Current"/>: no window unless one is set. Counts how often it was asked.</summary>
+/// <summary>Reports <see cref="Current"/>: no window unless one is set.</summary>
 public sealed class StandInForegroundApp : IForegroundApp
 {
-    private int _asked;
-
     public ForegroundWindow Current { get; set; } = ForegroundWindow.None;
 
-    public int Asked => Volatile.Read(ref _asked);
-
-    public ForegroundWindow Window()
-    {
-        Interlocked.Increment(ref _asked);
-        return Current;
-    }
+    public ForegroundWindow Window() => Current;
 }

@@ -79,21 +79,6 @@ public class SettingsPageTests
     }
 
     [AvaloniaFact]
-    public async Task Opening_the_Cartridge_at_start_opens_it_at_the_next_start_even_without_autostart()
-    {
-        using var host = new AppHost();
-        var page = await OpenAsync(host);
-
-        page.OpenAtStart.Value = true;
-        await page.SaveCommand.ExecuteAsync(null);
-        var shell = host.Get<AppShell>();
-        await shell.StartAsync([]);
-
-        Assert.Equal(AppMode.Cartridge, host.Get<IAppModeSwitcher>().Mode);
-        await shell.StopAsync();
-    }
-
-    [AvaloniaFact]
     public async Task An_offline_display_is_forgotten_only_on_the_second_press()
     {
         using var host = new AppHost();

@@ -31,7 +31,7 @@ public sealed partial class KitViewModel : ObservableObject
     public async Task StartAsync()
     {
         await RefreshAsync(reload: false);
-        var signIn = Pages.OfType<IServerPrefill>().Cast<KitPage>().FirstOrDefault();
+        KitPage? signIn = Pages.OfType<SignInViewModel>().FirstOrDefault();
         var start = (await _accounts.ListAsync(CancellationToken.None)).Count == 0 ? signIn : null;
         start ??= VisiblePages.FirstOrDefault(p => p != signIn) ?? signIn;
         if (start is not null) await GoAsync(start);
@@ -48,9 +48,9 @@ public sealed partial class KitViewModel : ObservableObject
     /// <summary>Opens the sign-in page for <paramref name="serverUrl"/>, or the stored one.</summary>
     public void OpenSignIn(string? serverUrl)
     {
-        if (Pages.OfType<IServerPrefill>().FirstOrDefault() is not { } signIn) return;
+        if (Pages.OfType<SignInViewModel>().FirstOrDefault() is not { } signIn) return;
         signIn.Prefill(serverUrl);
-        _ = GoAsync((KitPage)signIn);
+        _ = GoAsync(signIn);
     }
 
     private async Task RefreshAsync(bool reload)
@@ -62,10 +62,4 @@ public sealed partial class KitViewModel : ObservableObject
         if (!reload || Current is null) return;
         await GoAsync(VisiblePages.Contains(Current) ? Current : VisiblePages.First());
     }
-}
-
-/// <summary>The page that takes a server address to sign in to.</summary>
-public interface IServerPrefill
-{
-    void Prefill(string? serverUrl);
 }

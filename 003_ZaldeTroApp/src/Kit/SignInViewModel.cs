@@ -14,7 +14,7 @@ public sealed partial class SignInViewModel(
     ProfileSelection selection,
     SaveSyncOnConnect sync,
     AccountStore accounts,
-    Lazy<KitViewModel> kit) : KitPage, IServerPrefill
+    Lazy<KitViewModel> kit) : KitPage
 {
     private CancellationTokenSource? _wait;
 

@@ -29,7 +29,7 @@ public sealed class AppShell
         await _startup.ApplyAsync(CancellationToken.None);
         _ticker.Start();
         if (!LaunchArguments.Has(args, "--background")) _presenter.Show();
-        await _requests.RunAsync(_startup.OpenCartridgeAtStartup ? [.. args, LaunchArguments.OpenCartridge] : args);
+        await _requests.RunAsync(args);
     }
 
     // Turn a forwarded second-launch back into the same mode behaviour, except it is

@@ -6,7 +6,8 @@ public static class Commands
 {
     /// <summary>
     /// The known games whose title is the one asked for (with --normalized, also ignoring case, spaces and
-    /// punctuation); with --backup, only those with save files present now. Nothing found is an error.
+    /// punctuation). --backup only asks for a game known to back up: whether its save files are present now
+    /// plays no part, so a game whose save is still to be restored is found too. Nothing found is an error.
     /// </summary>
     public static int Find(Arguments arguments, Catalog catalog)
     {
@@ -14,7 +15,7 @@ public static class Commands
         foreach (var game in catalog.Games.Values)
         {
             double score = arguments.Names.Count == 0 ? 1 : arguments.Names.Max(n => Score(game.Name, n, arguments.Has("--normalized")));
-            if (score > 0 && (!arguments.Has("--backup") || SaveFiles.Find(game, catalog.Config).Count > 0))
+            if (score > 0)
             {
                 found[game.Name] = new FoundGame(score);
             }
