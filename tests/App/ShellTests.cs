@@ -42,21 +42,13 @@ public class ShellTests
     }
 
     [AvaloniaFact]
-    public async Task The_app_controller_opens_the_Cartridge_and_a_local_app_and_refuses_an_unknown_one()
+    public async Task The_app_controller_opens_the_Cartridge_and_refuses_an_unknown_app()
     {
         using var host = new AppHost();
         var apps = host.Get<IAppController>();
-        var program = Path.Combine(host.Root, "marker.exe");
-        File.WriteAllText(program, "#!/bin/sh\ntouch \"$(dirname \"$0\")/ran\"\n");
-        File.SetUnixFileMode(program, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
-        var added = (await apps.AddFileAsync(program, CancellationToken.None)).App!;
 
         Assert.Null(await apps.OpenAsync(DeviceProtocol.CartridgeAppId, "", CancellationToken.None));
         Assert.Equal(AppMode.Cartridge, host.Get<IAppModeSwitcher>().Mode);
-        Assert.Null(await apps.OpenAsync(added.Id, "", CancellationToken.None));
         Assert.NotNull(await apps.OpenAsync("local_unknown", "", CancellationToken.None));
-
-        for (var i = 0; i < 50 && !File.Exists(Path.Combine(host.Root, "ran")); i++) await Task.Delay(100);
-        Assert.True(File.Exists(Path.Combine(host.Root, "ran")));
     }
 }

@@ -1,52 +1,45 @@
 using Avalonia.Controls;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
-using Microsoft.Extensions.DependencyInjection;
+using ZaldeTro.App.Shell;
 using ZaldeTro.Cartridge;
 using ZaldeTro.Cartridge.Input;
+using ZaldeTro.Contracts;
 using ZaldeTro.Core;
-using ZaldeTro.Tests.Core;
+using ZaldeTro.Tests.Support;
 using ZaldeTro.Ui;
 
 namespace ZaldeTro.Tests.Cartridge;
 
 /// <summary>
-/// The Cartridge as the app joins it: <see cref="CoreServices.AddCoreServices"/> (through <see cref="CoreHost"/>,
-/// whose hub, HTTP, Ludusavi and token seams it keeps) and <see cref="CartridgeServices.AddCartridge"/>, with only
-/// the app's mode switch, the Kit's sign-in, power and the pads replaced; shown in a headless window.
+/// The app as it builds itself (<see cref="AppHost"/>) beside the hub stand-in, its Cartridge entered as the app enters
+/// it, in the app's own window on the headless platform; pad actions are handed to the router as the pad poller does.
 /// </summary>
-public sealed class CartridgeHost : IDisposable, IAppModeSwitcher, IKitSignIn, IPowerActions, IControllerReader
+public sealed class CartridgeHost : IDisposable
 {
-    private Window? _window;
-
-    public CartridgeHost() => Core = new CoreHost(services => services
-        .AddCartridge()
-        .AddSingleton<IAppModeSwitcher>(this)
-        .AddSingleton<IKitSignIn>(this)
-        .AddSingleton<IPowerActions>(this)
-        .AddSingleton<IControllerReader>(this));
-
-    public CoreHost Core { get; }
-    public string Games => Path.Combine(Core.Root, "games");
-    public List<PowerAction> PowerRun { get; } = [];
-    public Window Window => _window ?? throw new InvalidOperationException("Call OpenAsync first.");
+    public HubStandIn Hub { get; } = new();
+    public AppHost App { get; } = new();
+    public string Games => Path.Combine(App.Root, "games");
+    public Window Window => Get<ShellWindow>();
     public MainViewModel Main => Get<MainViewModel>();
 
-    public T Get<T>() where T : notnull => Core.Get<T>();
+    public T Get<T>() where T : notnull => App.Get<T>();
+
+    /// <summary>Ann, the hub's administrator, signed in on this PC.</summary>
+    public Task<Account> SignInAsync() => App.SignInAdminAsync(Hub.Url, "ann@example.test", "Ann", "Ann-Pass-1234");
 
     /// <summary>Makes a game folder per title in <see cref="Games"/> and sets it as the game folder.</summary>
     public async Task<IReadOnlyList<Game>> AddGamesAsync(params string[] titles)
     {
-        foreach (var title in titles) CoreHost.MakeGame(Games, title, title.Replace(" ", "") + ".exe");
+        foreach (var title in titles) Steps.MakeGame(Games, title, title.Replace(" ", "") + ".exe");
         await Get<SettingsStore>().SaveAsync(new AppSettings([Games]), CancellationToken.None);
         return await Get<InstalledGames>().ListAsync(CancellationToken.None);
     }
 
-    /// <summary>Shows the Cartridge in a window, as the shell mounts it, and waits for its first screen.</summary>
+    /// <summary>Enters the Cartridge as the app does, and waits for its first screen.</summary>
     public async Task OpenAsync()
     {
-        _window = new Window { Width = 1920, Height = 1080, Content = Get<CartridgeView>() };
-        _window.Show();
+        await Get<IAppModeSwitcher>().EnterCartridgeAsync();
         await UntilAsync(() => Main.Current is not null, "the first screen");
         await SettleAsync();
     }
@@ -87,21 +80,8 @@ public sealed class CartridgeHost : IDisposable, IAppModeSwitcher, IKitSignIn, I
 
     public void Dispose()
     {
-        _window?.Close();
-        Core.Dispose();
+        Window.Close();
+        App.Dispose();
+        Hub.Dispose();
     }
-
-    AppMode IAppModeSwitcher.Mode => AppMode.Cartridge;
-    Task IAppModeSwitcher.EnterCartridgeAsync(LocalDisplay? on) => Task.CompletedTask;
-    Task IAppModeSwitcher.LeaveCartridgeAsync() => Task.CompletedTask;
-    Task IAppModeSwitcher.OpenKitAsync() => Task.CompletedTask;
-    void IKitSignIn.Begin(string serverUrl) { }
-
-    Task<bool> IPowerActions.RunAsync(PowerAction action, CancellationToken ct)
-    {
-        PowerRun.Add(action);
-        return Task.FromResult(true);
-    }
-
-    IReadOnlyList<ControllerPad> IControllerReader.Read() => [];
 }

@@ -4,9 +4,11 @@ using Avalonia.VisualTree;
 using ZaldeTro.Cartridge.Input;
 using ZaldeTro.Cartridge.Menu;
 using ZaldeTro.Cartridge.Screens;
+using ZaldeTro.Cartridge.Services;
 using ZaldeTro.Contracts;
 using ZaldeTro.Core;
-using ZaldeTro.Tests.Core;
+using ZaldeTro.Tests.Support;
+using ZaldeTro.WindowsStandIns;
 using ZaldeTro.Ui;
 
 namespace ZaldeTro.Tests.Cartridge;
@@ -20,7 +22,7 @@ public class CartridgeScreenTests
     {
         var host = new CartridgeHost();
         await host.AddGamesAsync(games);
-        await host.Core.SignInAsync("ann");
+        await host.SignInAsync();
         await host.OpenAsync();
         await host.UntilAsync(() => host.Main.Current is HomeViewModel, "Home, the only profile being seated");
         return host;
@@ -34,27 +36,26 @@ public class CartridgeScreenTests
         return (LibraryViewModel)host.Main.Current!;
     }
 
-    private static Task RecordPlayAsync(CartridgeHost host, string gameId, TimeSpan played, DateTimeOffset end) =>
-        host.Get<PlayHistoryStore>().RecordAsync("ann", new GameSession(gameId, end - played, end, played), None);
+    private static Task RecordPlayAsync(CartridgeHost host, Account player, string gameId, TimeSpan played, DateTimeOffset end) =>
+        host.Get<PlayHistoryStore>().RecordAsync(player.ProfileId, new GameSession(gameId, end - played, end, played), None);
 
     [AvaloniaFact]
     public async Task A_profile_picked_on_Profiles_reaches_Home()
     {
         using var host = new CartridgeHost();
-        await host.Get<AccountStore>().AddAsync(
-            new Account(CoreHost.ServerUrl, Guid.NewGuid(), "Bob", "bob@example.test", false, "PC", "bob"), "token", None);
-        await host.Core.SignInAsync("ann");
+        var ann = await host.SignInAsync();
+        var bob = await host.App.SignInMemberAsync(ann, "bob@example.test", "Bob", "Bob-Pass-1234");
 
         await host.OpenAsync();
         var profiles = Assert.IsType<ProfilesViewModel>(host.Main.Current);
         Assert.Equal(["Ann", "Bob"], profiles.Profiles.Select(p => p.Name));
-        await host.UntilAsync(() => host.FocusedKey == "ann", "the last used profile focused");
+        await host.UntilAsync(() => host.FocusedKey == bob.ProfileId, "the last used profile focused");
 
-        await host.PressAsync(NavAction.Right, NavAction.Accept);
+        await host.PressAsync(NavAction.Left, NavAction.Accept);
 
         await host.UntilAsync(() => host.Main.Current is HomeViewModel, "Home");
-        Assert.Equal("B", ((HomeViewModel)host.Main.Current!).Profile.Initial);
-        Assert.Equal("bob", (await host.Get<AccountStore>().GetCurrentAsync(None))?.ProfileId);
+        Assert.Equal("A", ((HomeViewModel)host.Main.Current!).Profile.Initial);
+        Assert.Equal(ann.ProfileId, (await host.Get<AccountStore>().GetCurrentAsync(None))?.ProfileId);
     }
 
     [AvaloniaFact]
@@ -62,8 +63,7 @@ public class CartridgeScreenTests
     {
         using var host = new CartridgeHost();
         var games = await host.AddGamesAsync("Alpha Racer", "Star Quest");
-        await RecordPlayAsync(host, games.Single(g => g.Title == "Star Quest").Id, TimeSpan.FromMinutes(30), DateTimeOffset.Now);
-        await host.Core.SignInAsync("ann");
+        await RecordPlayAsync(host, await host.SignInAsync(), games.Single(g => g.Title == "Star Quest").Id, TimeSpan.FromMinutes(30), DateTimeOffset.Now);
         await host.OpenAsync();
         await host.UntilAsync(() => host.Main.Current is HomeViewModel, "Home");
         var home = (HomeViewModel)host.Main.Current!;
@@ -108,8 +108,7 @@ public class CartridgeScreenTests
         using var host = new CartridgeHost();
         var quest = (await host.AddGamesAsync("Star Quest")).Single();
         var played = new DateTimeOffset(2026, 3, 14, 20, 0, 0, TimeSpan.Zero);
-        await RecordPlayAsync(host, quest.Id, TimeSpan.FromMinutes(90), played);
-        await host.Core.SignInAsync("ann");
+        await RecordPlayAsync(host, await host.SignInAsync(), quest.Id, TimeSpan.FromMinutes(90), played);
         await host.OpenAsync();
         await host.UntilAsync(() => host.FocusedKey == quest.Id, "Home with the game focused");
 
@@ -129,9 +128,10 @@ public class CartridgeScreenTests
     {
         using var host = new CartridgeHost();
         var quest = (await host.AddGamesAsync("Star Quest")).Single();
-        var account = await host.Core.SignInAsync("ann");
-        await host.Core.Hub.CreateAsync(account, quest.Id, new CreatePlaythroughRequest("Main run", true), None);
-        await host.Core.Hub.CreateAsync(account, quest.Id, new CreatePlaythroughRequest("Speedrun", false), None);
+        var account = await host.SignInAsync();
+        await host.Get<GameOverrideStore>().SetSaveFolderAsync(quest.Id, quest.Folder, None);   // as the Games page sets it
+        await host.Get<IPlaythroughClient>().CreateAsync(account, quest.Id, new CreatePlaythroughRequest("Main run", true), None);
+        await host.Get<IPlaythroughClient>().CreateAsync(account, quest.Id, new CreatePlaythroughRequest("Speedrun", false), None);
         await host.OpenAsync();
         await host.UntilAsync(() => host.FocusedKey == quest.Id, "Home with the game focused");
         await host.PressAsync(NavAction.Accept);
@@ -153,8 +153,8 @@ public class CartridgeScreenTests
     public async Task The_PIN_screen_refuses_a_wrong_PIN_and_accepts_the_right_one()
     {
         using var host = new CartridgeHost();
-        await host.Get<HouseholdCache>().ReplaceAsync(CoreHost.ServerUrl,
-            [new KnownPerson(CoreHost.ServerUrl, Guid.NewGuid(), "Cara", "cara", true, PinCodes.Create("1234", iterations: 1000), [])], None);
+        await host.Get<HouseholdCache>().ReplaceAsync(host.Hub.Url,
+            [new KnownPerson(host.Hub.Url, Guid.NewGuid(), "Cara", "cara", true, PinCodes.Create("1234", iterations: 1000), [])], None);
         await host.OpenAsync();
         await host.UntilAsync(() => host.FocusedKey == "cara", "Profiles with Cara focused");
 
@@ -176,33 +176,35 @@ public class CartridgeScreenTests
     }
 
     [AvaloniaFact]
-    public async Task The_quick_menu_opens_asks_before_a_power_action_and_backs_out()
+    public async Task The_quick_menu_closes_the_running_game_before_it_puts_the_PC_to_sleep()
     {
         using var host = await AtHomeAsync("Star Quest");
+        var quest = (await host.Get<InstalledGames>().ListAsync(None)).Single();
+        File.Copy("/bin/sleep", quest.Executable, overwrite: true);   // a game whose own process runs from its folder
+        await host.Get<GameOverrideStore>().SetLaunchOptionsAsync(quest.Id, "2", None);
+        var playing = host.Get<GameSessionRunner>().RunAsync((await host.Get<InstalledGames>().ListAsync(None)).Single(), None);
+        await host.UntilAsync(() => host.Get<GamePlayer>().IsRunningAsync(quest, None).Result, "the game running");
         var menu = host.Get<QuickMenuViewModel>();
+        var power = ((StandInPowerActions)host.Get<IPowerActions>()).Requested;
 
         await host.PressAsync(NavAction.Menu);
-        Assert.True(menu.IsOpen);
         await host.UntilAsync(() => host.FocusedKey == "exit", "the menu's first button focused");
-        Assert.Contains("Exit Cartridge", host.Texts);
-
-        await host.PressAsync(NavAction.Down);
-        Assert.Equal("restart", host.FocusedKey);
-        await host.PressAsync(NavAction.Accept);
+        await host.PressAsync(NavAction.Down, NavAction.Down, NavAction.Accept);
         await host.UntilAsync(() => menu.Items.Any(i => i.Key == "confirm"), "the question");
-        Assert.Equal(PowerTexts.Question(PowerAction.Restart), menu.Title);
-        Assert.Equal(["confirm", "cancel"], menu.Items.Select(i => i.Key));
-        Assert.Empty(host.PowerRun);
-
+        Assert.Equal("Star Quest is still running", menu.Title);
+        Assert.Contains("Close Star Quest first", host.Texts);
         await host.PressAsync(NavAction.Back);
-        Assert.True(menu.IsOpen);
-        Assert.Equal("Quick menu", menu.Title);
-        await host.UntilAsync(() => host.FocusedKey == "restart", "focus back on Restart");
+        await host.UntilAsync(() => host.FocusedKey == "sleep", "focus back on Sleep");
+        Assert.Empty(power.Items);
 
-        await host.PressAsync(NavAction.Back);
+        await host.PressAsync(NavAction.Accept);
+        await host.UntilAsync(() => host.FocusedKey == "confirm", "the question again");
+        await host.PressAsync(NavAction.Accept);
+
+        await host.UntilAsync(() => power.Items.Count > 0, "the PC put to sleep");
+        Assert.True(playing.IsCompleted);
+        Assert.Equal([PowerAction.Sleep], power.Items);
         Assert.False(menu.IsOpen);
-        Assert.IsType<HomeViewModel>(host.Main.Current);
-        Assert.Empty(host.PowerRun);
     }
 
     /// <summary>The pad buttons that type a PIN's digits.</summary>

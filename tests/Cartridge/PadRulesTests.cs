@@ -1,7 +1,8 @@
-using Avalonia.Controls;
+using Avalonia.VisualTree;
 using Avalonia.Headless.XUnit;
 using ZaldeTro.Cartridge.Input;
 using ZaldeTro.Cartridge.Keyboard;
+using ZaldeTro.Cartridge.Screens;
 using ZaldeTro.Core;
 using ZaldeTro.Ui;
 
@@ -33,30 +34,31 @@ public class PadRulesTests
     }
 
     [AvaloniaFact]
-    public void The_keyboard_session_types_into_a_text_box()
+    public async Task The_on_screen_keyboard_opened_on_a_text_field_types_into_it()
     {
         using var host = new CartridgeHost();
-        var session = host.Get<KeyboardSession>();
-        var keyboard = new OnScreenKeyboard();
-        var box = new TextBox();
-        var window = new Window { Content = new StackPanel { Children = { box, keyboard } } };
-        window.Show();
-        session.Attach(keyboard);
+        await host.AddGamesAsync("Star Quest");
+        await host.SignInAsync();
+        await host.OpenAsync();
+        await host.UntilAsync(() => host.Main.Current is HomeViewModel, "Home");
+        await host.PressAsync(NavAction.Right, NavAction.Accept);
+        await host.UntilAsync(() => host.Main.Current is LibraryViewModel, "the Library");
+        var box = host.Window.GetVisualDescendants().OfType<PillTextBox>().Single();
+        var keyboard = host.Window.GetVisualDescendants().OfType<OnScreenKeyboard>().Single();
+        box.Focus();
 
-        session.Open(box);
-        Assert.True(session.IsOpen && keyboard.IsVisible);
-        foreach (var action in new[] { NavAction.Accept, NavAction.Right, NavAction.ButtonLt, NavAction.Accept, NavAction.ButtonY, NavAction.Down, NavAction.Accept })
-            Assert.True(session.Handle(action));
+        await host.PressAsync(NavAction.Accept);
+        Assert.True(keyboard.IsVisible);
+        await host.PressAsync(NavAction.Accept, NavAction.Right, NavAction.ButtonLt, NavAction.Accept, NavAction.ButtonY, NavAction.Down, NavAction.Accept);
         Assert.Equal("qW s", box.Text);
 
-        session.Handle(NavAction.ButtonX);
+        await host.PressAsync(NavAction.ButtonX);
         Assert.Equal("qW ", box.Text);
         Assert.Equal("qW │", keyboard.Preview);
 
-        session.Handle(NavAction.Back);
-        Assert.False(session.IsOpen || keyboard.IsVisible);
-        Assert.False(session.Handle(NavAction.Accept));
+        await host.PressAsync(NavAction.Back);
+        Assert.False(host.Get<KeyboardSession>().IsOpen || keyboard.IsVisible);
+        Assert.IsType<LibraryViewModel>(host.Main.Current);
         Assert.Equal("qW ", box.Text);
-        window.Close();
     }
 }

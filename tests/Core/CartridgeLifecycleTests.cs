@@ -1,34 +1,35 @@
-using Microsoft.Extensions.DependencyInjection;
+using Avalonia.Headless.XUnit;
+using ZaldeTro.Contracts;
 using ZaldeTro.Core;
+using ZaldeTro.Tests.Support;
+using ZaldeTro.WindowsStandIns;
 
 namespace ZaldeTro.Tests.Core;
 
 public class CartridgeLifecycleTests
 {
-    private sealed class OneDisplay : IDevicePlatform
+    [AvaloniaFact]
+    public async Task Entering_the_Cartridge_applies_the_layout_and_turns_the_tv_on_and_leaving_releases_both()
     {
-        public string MacAddress() => "00-11-22-33-44-55";
-        public IReadOnlyList<LocalDisplay> Displays() => [new("tv", "TV", "TV", 0, 0, 1920, 1080)];
-        public bool Sleep() => false;
-    }
-
-    [Fact]
-    public async Task Opening_applies_the_layout_and_turns_the_tv_on_and_closing_releases_both()
-    {
-        using var host = new CoreHost(services => services
-            .AddSingleton<CartridgeLifecycle>().AddSingleton<CartridgeLayout>()
-            .AddSingleton<TelevisionSwitch>().AddSingleton<TelevisionApi>()
-            .AddSingleton<IDevicePlatform, OneDisplay>());
-        await host.SignInAsync();
+        using var hub = new HubStandIn();
+        using var host = new AppHost();
+        var admin = await host.SignInAdminAsync(hub.Url, "ann@example.test", "Ann", "Den-Pass-1234");
+        await host.Get<ServerConfigStore>().SaveAsync(admin, c => ApiResult<SystemConfig>.Ok(c with
+        {
+            HomeAssistant = c.HomeAssistant with { Enabled = true, BaseUrl = "http://127.0.0.1:8123", Token = "t", TvEntityId = "media_player.den_tv", TvInput = "HDMI 1" },
+        }), default);
         await host.Get<SettingsStore>().UpdateAsync(
-            s => s with { Television = new TelevisionSettings(TurnOnWhenOpening: true, TurnOffWhenClosing: true) },
-            CancellationToken.None);
-        var lifecycle = host.Get<CartridgeLifecycle>();
+            s => s with { Television = new TelevisionSettings(TurnOnWhenOpening: true, TurnOffWhenClosing: true) }, default);
+        var mode = host.Get<IAppModeSwitcher>();
+        async Task<string?> TvInputAsync() => (await host.Get<TelevisionApi>().StatusAsync(admin, default)).Value?.Input;
 
-        Assert.True(await lifecycle.SwitchAsync(on: true, "tv"));
-        Assert.True(await lifecycle.SwitchAsync(on: false, "tv"));
+        await mode.EnterCartridgeAsync();
+        Assert.Equal("HDMI 1", await TvInputAsync());
+        await mode.LeaveCartridgeAsync();
+        Assert.Equal("", await TvInputAsync());
 
-        Assert.Equal([(LayoutMode.Extend, true), (LayoutMode.PcOnly, false)], host.Layout.Applied);
-        Assert.Equal(["POST /api/television/on", "POST /api/television/off"], host.Http.Requests);
+        var layout = ((StandInDisplayLayout)host.Get<IDisplayLayout>()).Applied.Items;
+        Assert.Equal([(LayoutMode.Extend, true), (LayoutMode.PcOnly, false)], layout.Select(r => (r.Mode, r.Opening)));
+        Assert.Empty(host.Get<TelevisionSwitch>().Problem);
     }
 }

@@ -1,4 +1,5 @@
 using ZaldeTro.Core;
+using ZaldeTro.Tests.Support;
 
 namespace ZaldeTro.Tests.Core;
 
@@ -7,12 +8,12 @@ public class GameLibraryTests
     [Fact]
     public async Task A_folder_of_game_folders_gives_clean_titles_unique_ids_and_the_game_s_own_program()
     {
-        using var host = new CoreHost();
+        using var host = new AppHost();
         var library = Path.Combine(host.Root, "games");
-        var quest = CoreHost.MakeGame(library, "Star_Quest [v1.2] (Repack)", "StarQuest.exe");
+        var quest = Steps.MakeGame(library, "Star_Quest [v1.2] (Repack)", "StarQuest.exe");
         File.WriteAllText(Path.Combine(quest, "unins000.exe"), "helper, much larger than the game itself");
         File.WriteAllText(Path.Combine(quest, "Tool.exe"), "a larger program that is not the game");
-        CoreHost.MakeGame(library, "Alpha.Racer", "Launcher.exe");
+        Steps.MakeGame(library, "Alpha.Racer", "Launcher.exe");
         Directory.CreateDirectory(Path.Combine(library, "Not a game"));
 
         var games = await host.Get<GameLibrary>().ScanAsync([library], CancellationToken.None);

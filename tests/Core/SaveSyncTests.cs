@@ -1,5 +1,6 @@
 using ZaldeTro.Contracts;
 using ZaldeTro.Core;
+using ZaldeTro.Tests.Support;
 
 namespace ZaldeTro.Tests.Core;
 
@@ -8,48 +9,23 @@ public class SaveSyncTests
     private static readonly CancellationToken None = CancellationToken.None;
 
     [Fact]
-    public async Task After_play_a_changed_save_becomes_a_new_version_and_an_unchanged_one_sends_nothing()
-    {
-        using var host = new CoreHost();
-        await host.SignInAsync("ann");
-        var folder = CoreHost.MakeGame(Path.Combine(host.Root, "games"), "Quest", "Quest.exe");
-        var game = new Game("quest", "Quest", folder, Path.Combine(folder, "Quest.exe"), null);
-        var launch = new GameLaunch(game, "ann");
-        var session = new GameSession(game.Id, DateTimeOffset.UtcNow.AddMinutes(-10), DateTimeOffset.UtcNow, TimeSpan.FromMinutes(10));
-        var exit = host.Get<SaveExitSync>();
-
-        var first = await exit.ExitAsync(launch, session, None);
-        var playthrough = Assert.Single(host.Hub.Playthroughs("quest"));
-        Assert.Equal(new ExitOutcome(SaveAvailability.Ready, false), first);
-        Assert.Single(host.Hub.Versions(playthrough.Id));
-
-        await exit.ExitAsync(launch, session, None);
-        Assert.Single(host.Hub.Versions(playthrough.Id));
-
-        File.WriteAllText(Path.Combine(folder, "saves", "slot1.sav"), "level 2");
-        await exit.ExitAsync(launch, session, None);
-        Assert.Equal([1, 2], host.Hub.Versions(playthrough.Id).Select(v => v.Revision));
-        Assert.Equal(1800, Assert.Single(host.Hub.Playthroughs("quest")).PlayedSeconds);
-    }
-
-    [Fact]
     public async Task Without_an_account_nothing_is_sent_and_the_outcome_says_so()
     {
-        using var host = new CoreHost();
-        var folder = CoreHost.MakeGame(Path.Combine(host.Root, "games"), "Quest", "Quest.exe");
+        using var host = new AppHost();
+        var folder = Steps.MakeGame(Path.Combine(host.Root, "games"), "Quest", "Quest.exe");
         var game = new Game("quest", "Quest", folder, Path.Combine(folder, "Quest.exe"), null);
         var session = new GameSession(game.Id, DateTimeOffset.UtcNow, DateTimeOffset.UtcNow, TimeSpan.FromMinutes(1));
 
         var outcome = await host.Get<SaveExitSync>().ExitAsync(new GameLaunch(game, "ann"), session, None);
 
         Assert.Equal(SaveAvailability.NoAccount, outcome.Availability);
-        Assert.Empty(host.Hub.Playthroughs("quest"));
+        Assert.Empty((await host.Get<SyncStateStore>().GetAsync("ann", None)).Uploads);
     }
 
     [Fact]
     public async Task The_version_store_keeps_a_zip_under_its_revision_and_hash_and_refuses_a_wrong_hash()
     {
-        using var host = new CoreHost();
+        using var host = new AppHost();
         var zip = Path.Combine(host.Root, "save.zip");
         File.WriteAllText(zip, "zip bytes");
         var sha = await FileHash.OfFileAsync(zip, None);

@@ -5,7 +5,6 @@ using ZaldeTro.Contracts;
 using ZaldeTro.Core;
 using ZaldeTro.Kit;
 using ZaldeTro.Tests.Support;
-using static ZaldeTro.Tests.Support.Steps;
 
 namespace ZaldeTro.Tests.Kit;
 
@@ -76,29 +75,6 @@ public class AdminPageTests
 
         Assert.StartsWith($"Could not reach {nobody}", page.Error);
         Assert.Null(page.Status);
-    }
-
-    [AvaloniaFact]
-    public async Task A_user_added_here_signs_in_and_does_not_see_the_page()
-    {
-        using var hub = new HubStandIn();
-        using var host = new AppHost();
-        var page = await OpenAsAdminAsync(host, hub.Url);
-        var kit = host.Get<KitViewModel>();
-        await kit.StartAsync();
-        await kit.GoAsync(Assert.Single(kit.VisiblePages.OfType<AdminViewModel>()));
-        (page.Email, page.Name, page.Password, page.Confirm) = ("bo@home.test", "Bo", "Bo-Pass-1234", "Bo-Pass-1234");
-        await page.CreateCommand.ExecuteAsync(null);
-
-        kit.OpenSignIn(hub.Url);
-        var signIn = Assert.IsType<SignInViewModel>(kit.Current);
-        await Until(() => !signIn.IsBusy);
-        await signIn.ContinueCommand.ExecuteAsync(null);
-        (signIn.Email, signIn.Password) = ("bo@home.test", "Bo-Pass-1234");
-        await signIn.SignInCommand.ExecuteAsync(null);
-
-        await Until(() => kit.AccountLine.StartsWith("Bo "));
-        Assert.DoesNotContain(kit.VisiblePages, p => p is AdminViewModel);
     }
 
     // Ada, the hub's first admin, signed in on this PC through Core, and the page opened as her.

@@ -71,6 +71,8 @@ public class SignInAndAccountsTests
         var kit = await SignedUpAsync(host, hub);
         var page = await AddMemberAsync(host, kit);
         Assert.Equal("Bo", page.Current?.Name);
+        await Until(() => kit.AccountLine.StartsWith("Bo "));
+        Assert.DoesNotContain(kit.VisiblePages, p => p is AdminViewModel);   // a member does not see Users & server
 
         await page.UseCommand.ExecuteAsync(page.Accounts.Single(a => a.Account.Name == "Ada"));
         Assert.Equal("Ada", page.Current?.Name);
@@ -146,25 +148,33 @@ public class SignInAndAccountsTests
         var kit = await SignedUpAsync(host, hub);
         var page = (AccountsViewModel)kit.Current!;
         var browser = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../stubs/xdg-open"));
-        Environment.SetEnvironmentVariable("PATH", browser + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
-        Assert.Null(await host.Get<ServerConfigStore>().SaveAsync(page.Current!,
-            c => ApiResult<SystemConfig>.Ok(c with { Oauth = c.Oauth with { Enabled = true } }), default));
-        await page.ActivateAsync();
-        Assert.True(page.ShowsOauth);
+        var path = Environment.GetEnvironmentVariable("PATH");
+        Environment.SetEnvironmentVariable("PATH", browser + Path.PathSeparator + path);
+        try
+        {
+            Assert.Null(await host.Get<ServerConfigStore>().SaveAsync(page.Current!,
+                c => ApiResult<SystemConfig>.Ok(c with { Oauth = c.Oauth with { Enabled = true } }), default));
+            await page.ActivateAsync();
+            Assert.True(page.ShowsOauth);
 
-        await page.LinkCommand.ExecuteAsync(null);
-        Assert.Null(page.Error);
-        Assert.True(page.IsLinked);
+            await page.LinkCommand.ExecuteAsync(null);
+            Assert.Null(page.Error);
+            Assert.True(page.IsLinked);
 
-        kit.OpenSignIn(hub.Url);
-        var signIn = Assert.IsType<SignInViewModel>(kit.Current);
-        await signIn.ContinueCommand.ExecuteAsync(null);
-        Assert.True(signIn.HasOauth);
-        await signIn.SignInOutsideCommand.ExecuteAsync(null);
+            kit.OpenSignIn(hub.Url);
+            var signIn = Assert.IsType<SignInViewModel>(kit.Current);
+            await signIn.ContinueCommand.ExecuteAsync(null);
+            Assert.True(signIn.HasOauth);
+            await signIn.SignInOutsideCommand.ExecuteAsync(null);
 
-        Assert.Same(page, kit.Current);
-        Assert.Equal(Email, page.Me?.Email);
-        Assert.Equal(2, page.Sessions.Count);
+            Assert.Same(page, kit.Current);
+            Assert.Equal(Email, page.Me?.Email);
+            Assert.Equal(2, page.Sessions.Count);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("PATH", path);
+        }
     }
 
     private static Task<KitViewModel> SignedUpAsync(AppHost host, HubStandIn hub) => SignUpOnKitAsync(host, hub.Url, Email, Password);

@@ -1,3 +1,4 @@
+using Avalonia.Headless.XUnit;
 using ZaldeTro.Contracts;
 using ZaldeTro.Core;
 using ZaldeTro.Tests.Support;
@@ -7,36 +8,53 @@ namespace ZaldeTro.Tests.Saves;
 public class SaveJobTests
 {
     [Fact]
-    public async Task A_save_written_by_a_game_reaches_the_hub_as_a_version()
+    public async Task A_save_written_by_a_game_reaches_the_hub_as_a_version_and_an_unchanged_one_is_not_sent_again()
     {
         using var hub = new HubStandIn();
         using var pc = new SaveHubHost();
         await pc.SignInAsync(hub.Url);
 
         var run = await pc.PlayAsync("first");
+        await pc.PlayAsync("");
 
         Assert.Null(run.Error);
-        var main = Assert.Single(await PlaythroughsAsync(pc));
+        var main = Assert.Single(await pc.PlaythroughsAsync());
         Assert.Equal(1, main.Latest?.Revision);
     }
 
-    [Fact]
-    public async Task A_newer_version_on_the_hub_is_restored_before_launch()
+    [AvaloniaFact]
+    public async Task The_hub_s_newer_version_is_restored_before_launch_onto_a_PC_that_has_no_save_yet()
+    {
+        using var hub = new HubStandIn();
+        using var other = new SaveHubHost();
+        using var pc = new SaveHubHost();
+        await other.SignInAsync(hub.Url);
+        await pc.SignInAsync(hub.Url);
+        if (Directory.Exists(SaveHubHost.ExampleSave)) Directory.Delete(SaveHubHost.ExampleSave, true);
+        await other.PlayExampleQuestAsync();
+        Directory.Delete(SaveHubHost.ExampleSave, true);   // this PC never had the save
+
+        var quest = await pc.PlayExampleQuestAsync();
+
+        Assert.Equal("runs=2\n", File.ReadAllText(Path.Combine(SaveHubHost.ExampleSave, "save.txt")));
+        Assert.Equal(2, Assert.Single(await pc.PlaythroughsAsync(quest.Id)).Latest?.Revision);
+    }
+
+    [AvaloniaFact]
+    public async Task Two_players_seated_together_save_as_their_group_not_as_the_host()
     {
         using var hub = new HubStandIn();
         using var pc = new SaveHubHost();
-        using var other = new SaveHubHost(pc);
-        await pc.SignInAsync(hub.Url);
-        await other.SignInAsync(hub.Url);
-        await pc.PlayAsync("here");
-        await other.PlayAsync("there");
+        var ann = await pc.SignInAsync(hub.Url);
+        var bob = await pc.Host.SignInMemberAsync(ann, "bob@example.test", "Bob", "Bob-Pass-1234");
+        await pc.SeatAsync(1, bob);
+        if (Directory.Exists(SaveHubHost.ExampleSave)) Directory.Delete(SaveHubHost.ExampleSave, true);
 
-        // This PC's own disk still holds what it left.
-        File.WriteAllText(pc.SavePath, "here\n");
-        await pc.PlayAsync("again");
+        var quest = await pc.PlayExampleQuestAsync();
 
-        Assert.Equal("here\nthere\nagain\n", File.ReadAllText(pc.SavePath));
-        Assert.Equal(3, Assert.Single(await PlaythroughsAsync(pc)).Latest?.Revision);
+        var group = await pc.Get<SaveContextResolver>().AccountOfAsync(GroupIds.Of(hub.Url, [ann.UserId, bob.UserId]), default);
+        Assert.Equal(1, Assert.Single(await pc.PlaythroughsAsync(quest.Id, group)).Latest?.Revision);
+        Assert.Empty(await pc.PlaythroughsAsync(quest.Id, ann));
     }
 
     [Fact]
@@ -57,7 +75,7 @@ public class SaveJobTests
         File.Delete(hold);
         await playing;
 
-        var both = await PlaythroughsAsync(pc);
+        var both = await pc.PlaythroughsAsync();
         var main = both.Single(p => p.BranchedFromId is null);
         var branch = both.Single(p => p.BranchedFromId == main.Id);
         Assert.Equal(2, main.Latest?.Revision);
@@ -71,20 +89,21 @@ public class SaveJobTests
     public async Task An_upload_while_the_hub_is_down_is_queued_and_sent_when_it_is_back()
     {
         using var hub = new HubStandIn();
+        using var link = new HubLink(hub.Url);
         using var pc = new SaveHubHost();
-        await pc.SignInAsync(hub.Url);
+        await pc.SignInAsync(link.Url);
 
         // Played twice before the hub ever heard of the game: the second save follows the first, not a branch.
-        pc.Network.Down = true;
+        link.Down = true;
         await pc.PlayAsync("one");
         await pc.PlayAsync("two");
-        Assert.Equal(2, (await pc.Get<SyncStateStore>().GetAsync(pc.ProfileId, default)).Uploads.Count);
+        Assert.Equal(2, (await pc.Get<SyncStateStore>().GetAsync(pc.Account.ProfileId, default)).Uploads.Count);
 
-        pc.Network.Down = false;
+        link.Down = false;
         await pc.Get<PendingSync>().FlushAllAsync(default);
 
-        Assert.Empty((await pc.Get<SyncStateStore>().GetAsync(pc.ProfileId, default)).Uploads);
-        Assert.Equal(2, Assert.Single(await PlaythroughsAsync(pc)).Latest?.Revision);
+        Assert.Empty((await pc.Get<SyncStateStore>().GetAsync(pc.Account.ProfileId, default)).Uploads);
+        Assert.Equal(2, Assert.Single(await pc.PlaythroughsAsync()).Latest?.Revision);
     }
 
     [Fact]
@@ -104,15 +123,9 @@ public class SaveJobTests
         Assert.Null((await copy.CopyAsync(pc.Game, bob, source, default)).Error);
 
         Assert.Equal("bob\n", File.ReadAllText(pc.SavePath));
-        var current = Assert.Single(await PlaythroughsAsync(pc), p => p.IsCurrent);
+        var current = Assert.Single(await pc.PlaythroughsAsync(), p => p.IsCurrent);
         Assert.Equal("Main (from Bob)", current.Name);
         await pc.PlayAsync("ann");
-        Assert.Equal(2, Assert.Single(await PlaythroughsAsync(pc), p => p.IsCurrent).Latest?.Revision);
-    }
-
-    private static async Task<IReadOnlyList<PlaythroughInfo>> PlaythroughsAsync(SaveHubHost pc)
-    {
-        var account = (await pc.Get<AccountStore>().ListAsync(default)).Single(a => a.ProfileId == pc.ProfileId);
-        return (await pc.Get<IPlaythroughClient>().ListAsync(account, SaveHubHost.GameId, default)).Value!.Playthroughs;
+        Assert.Equal(2, Assert.Single(await pc.PlaythroughsAsync(), p => p.IsCurrent).Latest?.Revision);
     }
 }

@@ -21,12 +21,23 @@ public sealed class AppHost : IDisposable
 
     public T Get<T>() where T : notnull => Services.GetRequiredService<T>();
 
-    /// <summary>Creates the hub's first admin and signs this PC in as them through Core.</summary>
+    /// <summary>Creates the hub's first admin (unless there is one) and signs this PC in as them through Core.</summary>
     public async Task<Account> SignInAdminAsync(string hubUrl, string email, string name, string password)
     {
-        var auth = Get<AuthService>();
-        await auth.SignUpAdminAsync(hubUrl, new AdminSignUpRequest(email, name, password), default);
-        var login = await auth.LoginAsync(hubUrl, email, password, default);
+        await Get<AuthService>().SignUpAdminAsync(hubUrl, new AdminSignUpRequest(email, name, password), default);
+        return await SignInAsync(hubUrl, email, password);
+    }
+
+    /// <summary>Has <paramref name="admin"/> make a member on the hub, and signs this PC in as them too.</summary>
+    public async Task<Account> SignInMemberAsync(Account admin, string email, string name, string password)
+    {
+        await Get<AdminUserService>().CreateAsync(admin, new CreateUserRequest(email, name, password, false, false), default);
+        return await SignInAsync(admin.ServerUrl, email, password);
+    }
+
+    private async Task<Account> SignInAsync(string hubUrl, string email, string password)
+    {
+        var login = await Get<AuthService>().LoginAsync(hubUrl, email, password, default);
         return await Get<SignInService>().RememberAsync(hubUrl, login.Value!, default);
     }
 

@@ -3,7 +3,7 @@ using ZaldeTro.Kit;
 
 namespace ZaldeTro.Tests.Support;
 
-/// <summary>Steps the Kit's tests share: waiting for the UI, and the first admin signed up on the Sign in page.</summary>
+/// <summary>Steps the tests share: waiting for the UI, a game folder, and the first admin signed up on the Kit's Sign in page.</summary>
 public static class Steps
 {
     public static async Task Until(Func<bool> done, int tries = 500)
@@ -16,6 +16,15 @@ public static class Steps
     {
         for (var i = 0; i < 100 && !await done(); i++) await Task.Delay(100);
         Assert.True(await done());
+    }
+
+    /// <summary>A game folder under <paramref name="library"/> holding an executable.</summary>
+    public static string MakeGame(string library, string folderName, string exe)
+    {
+        var folder = Path.Combine(library, folderName);
+        Directory.CreateDirectory(folder);
+        File.WriteAllText(Path.Combine(folder, exe), "binary");
+        return folder;
     }
 
     /// <summary>The Kit as the app builds it, its first admin Ada created and signed in on the Sign in page.</summary>

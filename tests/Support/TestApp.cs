@@ -1,3 +1,4 @@
+using System.Runtime.CompilerServices;
 using Avalonia;
 using Avalonia.Headless;
 using ZaldeTro.App;
@@ -10,12 +11,16 @@ namespace ZaldeTro.Tests.Support;
 /// <summary>The program's own Application (its theme and styles) on Avalonia's headless platform.</summary>
 public static class TestApp
 {
-    public static AppBuilder BuildAvaloniaApp()
+    /// <summary>What the stand-ins and the example game keep per user goes to a home of the test run's own.</summary>
+    [ModuleInitializer]
+    internal static void OwnHome()
     {
-        // What the stand-ins keep per user goes to a folder of the test run's own.
-        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateTempSubdirectory("zaldetro-config-").FullName);
-        return AppBuilder.Configure<ConsoleApp>()
-            .UseSkia()
-            .UseHeadless(new AvaloniaHeadlessPlatformOptions { UseHeadlessDrawing = false });
+        var home = Directory.CreateTempSubdirectory("zaldetro-home-").FullName;
+        Environment.SetEnvironmentVariable("HOME", home);
+        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(home, ".config"));
     }
+
+    public static AppBuilder BuildAvaloniaApp() => AppBuilder.Configure<ConsoleApp>()
+        .UseSkia()
+        .UseHeadless(new AvaloniaHeadlessPlatformOptions { UseHeadlessDrawing = false });
 }
