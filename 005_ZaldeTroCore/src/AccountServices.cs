@@ -26,6 +26,7 @@ public static class AccountServices
         .AddSingleton<ProfileLinker>()
         .AddSingleton<SignInService>()
         .AddSingleton<SignOutService>()
+        .AddSingleton<ProfileSelection>()
         .AddSingleton<AccountApi>()
         .AddSingleton<MyAccountService>()
         .AddSingleton<OAuthLinkService>()

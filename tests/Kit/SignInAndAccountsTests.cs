@@ -136,6 +136,9 @@ public class SignInAndAccountsTests
         var prompt = new PinPrompt(choice, AccessStep.PinOnline);
         Assert.Equal(PinResult.WrongPin, (await pins.SubmitAsync(prompt, "9999", default)).Result);
         Assert.True((await pins.SubmitAsync(prompt, "1234", default)).IsAccepted);
+        var kit = host.Get<KitViewModel>();   // the Kit follows the Cartridge's pick
+        await Until(() => kit.AccountLine.StartsWith("Ada "));
+        Assert.Contains(kit.VisiblePages, p => p is AdminViewModel);
     }
 
     [AvaloniaFact]

@@ -8,14 +8,14 @@ public sealed class ProfileEntry
 {
     private readonly ProfileOpener _opener;
     private readonly ProfileStore _profiles;
-    private readonly AccountStore _accounts;
+    private readonly ProfileSelection _selection;
     private readonly PadTurns _turns;
 
-    public ProfileEntry(ProfileOpener opener, ProfileStore profiles, AccountStore accounts, PadTurns turns)
+    public ProfileEntry(ProfileOpener opener, ProfileStore profiles, ProfileSelection selection, PadTurns turns)
     {
         _opener = opener;
         _profiles = profiles;
-        _accounts = accounts;
+        _selection = selection;
         _turns = turns;
     }
 
@@ -36,7 +36,7 @@ public sealed class ProfileEntry
     {
         if (_turns.IsFirst)
         {
-            if (choice.Account is { } account) await _accounts.SelectAsync(account.Key, ct);
+            if (choice.Account is { } account) await _selection.SelectAsync(account, ct);
             await _profiles.SetLastUsedAsync(choice.ProfileId, ct);
         }
         _turns.Complete(choice.ToProfile());

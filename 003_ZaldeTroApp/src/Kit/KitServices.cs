@@ -68,7 +68,6 @@ public static class KitServices
         // Others.
         services.AddSingleton<SaveSyncOnConnect>();
         services.AddSingleton<ServerConfigStore>();
-        services.AddSingleton<ProfileSelection>();
         services.AddSingleton<ButtonCatalogLoader>();
         services.AddSingleton<StepFileService>();
 
