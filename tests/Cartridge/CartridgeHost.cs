@@ -4,6 +4,7 @@ using Avalonia.VisualTree;
 using ZaldeTro.App.Shell;
 using ZaldeTro.Cartridge;
 using ZaldeTro.Cartridge.Input;
+using ZaldeTro.Cartridge.Screens;
 using ZaldeTro.Contracts;
 using ZaldeTro.Core;
 using ZaldeTro.Tests.Support;
@@ -42,6 +43,26 @@ public sealed class CartridgeHost : IDisposable
         await Get<IAppModeSwitcher>().EnterCartridgeAsync();
         await UntilAsync(() => Main.Current is not null, "the first screen");
         await SettleAsync();
+    }
+
+    /// <summary>The Cartridge opened on Home over a game folder of <paramref name="games"/>, Ann the only profile.</summary>
+    public static async Task<CartridgeHost> AtHomeAsync(params string[] games)
+    {
+        var host = new CartridgeHost();
+        await host.AddGamesAsync(games);
+        await host.SignInAsync();
+        await host.OpenAsync();
+        await host.UntilAsync(() => host.Main.Current is HomeViewModel, "Home, the only profile being seated");
+        return host;
+    }
+
+    /// <summary>Goes from Home to the Library with the pad.</summary>
+    public async Task<LibraryViewModel> OpenLibraryAsync()
+    {
+        for (var i = 0; i < 8 && FocusedKey != "library"; i++) await PressAsync(NavAction.Right);
+        await PressAsync(NavAction.Accept);
+        await UntilAsync(() => Main.Current is LibraryViewModel, "the Library");
+        return (LibraryViewModel)Main.Current!;
     }
 
     /// <summary>Presses pad actions one after another, as the pad poller hands them to the router.</summary>

@@ -18,24 +18,6 @@ public class CartridgeScreenTests
 {
     private static readonly CancellationToken None = CancellationToken.None;
 
-    private static async Task<CartridgeHost> AtHomeAsync(params string[] games)
-    {
-        var host = new CartridgeHost();
-        await host.AddGamesAsync(games);
-        await host.SignInAsync();
-        await host.OpenAsync();
-        await host.UntilAsync(() => host.Main.Current is HomeViewModel, "Home, the only profile being seated");
-        return host;
-    }
-
-    private static async Task<LibraryViewModel> OpenLibraryAsync(CartridgeHost host)
-    {
-        for (var i = 0; i < 8 && host.FocusedKey != "library"; i++) await host.PressAsync(NavAction.Right);
-        await host.PressAsync(NavAction.Accept);
-        await host.UntilAsync(() => host.Main.Current is LibraryViewModel, "the Library");
-        return (LibraryViewModel)host.Main.Current!;
-    }
-
     private static Task RecordPlayAsync(CartridgeHost host, Account player, string gameId, TimeSpan played, DateTimeOffset end) =>
         host.Get<PlayHistoryStore>().RecordAsync(player.ProfileId, new GameSession(gameId, end - played, end, played), None);
 
@@ -76,7 +58,7 @@ public class CartridgeScreenTests
         await host.PressAsync(NavAction.Right);
         Assert.Equal("Alpha Racer", home.HeroTitle);
 
-        var library = await OpenLibraryAsync(host);
+        var library = await host.OpenLibraryAsync();
         Assert.Equal(["Alpha Racer", "Star Quest"], library.Games.Select(g => g.Title));
         Assert.Equal(2, host.Window.GetVisualDescendants().OfType<GameTile>().Count());
     }
@@ -84,8 +66,8 @@ public class CartridgeScreenTests
     [AvaloniaFact]
     public async Task Typing_in_the_Library_search_filters_the_games_and_says_when_none_match()
     {
-        using var host = await AtHomeAsync("Alpha Racer", "Star Quest", "Star Racer");
-        var library = await OpenLibraryAsync(host);
+        using var host = await CartridgeHost.AtHomeAsync("Alpha Racer", "Star Quest", "Star Racer");
+        var library = await host.OpenLibraryAsync();
         var search = host.Window.GetVisualDescendants().OfType<PillTextBox>().Single();
         search.Focus();
 
@@ -178,7 +160,7 @@ public class CartridgeScreenTests
     [AvaloniaFact]
     public async Task The_quick_menu_closes_the_running_game_before_it_puts_the_PC_to_sleep()
     {
-        using var host = await AtHomeAsync("Star Quest");
+        using var host = await CartridgeHost.AtHomeAsync("Star Quest");
         var quest = (await host.Get<InstalledGames>().ListAsync(None)).Single();
         File.Copy("/bin/sleep", quest.Executable, overwrite: true);   // a game whose own process runs from its folder
         await host.Get<GameOverrideStore>().SetLaunchOptionsAsync(quest.Id, "2", None);

@@ -36,13 +36,8 @@ public class PadRulesTests
     [AvaloniaFact]
     public async Task The_on_screen_keyboard_opened_on_a_text_field_types_into_it()
     {
-        using var host = new CartridgeHost();
-        await host.AddGamesAsync("Star Quest");
-        await host.SignInAsync();
-        await host.OpenAsync();
-        await host.UntilAsync(() => host.Main.Current is HomeViewModel, "Home");
-        await host.PressAsync(NavAction.Right, NavAction.Accept);
-        await host.UntilAsync(() => host.Main.Current is LibraryViewModel, "the Library");
+        using var host = await CartridgeHost.AtHomeAsync("Star Quest");
+        await host.OpenLibraryAsync();
         var box = host.Window.GetVisualDescendants().OfType<PillTextBox>().Single();
         var keyboard = host.Window.GetVisualDescendants().OfType<OnScreenKeyboard>().Single();
         box.Focus();

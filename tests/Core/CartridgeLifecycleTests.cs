@@ -13,18 +13,14 @@ public class CartridgeLifecycleTests
     {
         using var hub = new HubStandIn();
         using var host = new AppHost();
-        var admin = await host.SignInAdminAsync(hub.Url, "ann@example.test", "Ann", "Den-Pass-1234");
-        await host.Get<ServerConfigStore>().SaveAsync(admin, c => ApiResult<SystemConfig>.Ok(c with
-        {
-            HomeAssistant = c.HomeAssistant with { Enabled = true, BaseUrl = "http://127.0.0.1:8123", Token = "t", TvEntityId = "media_player.den_tv", TvInput = "HDMI 1" },
-        }), default);
+        var admin = await host.SignInWithTvAsync(hub.Url);
         await host.Get<SettingsStore>().UpdateAsync(
             s => s with { Television = new TelevisionSettings(TurnOnWhenOpening: true, TurnOffWhenClosing: true) }, default);
         var mode = host.Get<IAppModeSwitcher>();
         async Task<string?> TvInputAsync() => (await host.Get<TelevisionApi>().StatusAsync(admin, default)).Value?.Input;
 
         await mode.EnterCartridgeAsync();
-        Assert.Equal("HDMI 1", await TvInputAsync());
+        Assert.Equal("PC", await TvInputAsync());   // the hub's TV input
         await mode.LeaveCartridgeAsync();
         Assert.Equal("", await TvInputAsync());
 

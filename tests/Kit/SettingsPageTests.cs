@@ -48,7 +48,7 @@ public class SettingsPageTests
     {
         using var hub = new HubStandIn();
         using var host = new AppHost();
-        await SignInWithTvAsync(host, hub.Url);
+        await host.SignInWithTvAsync(hub.Url);
         var page = await OpenAsync(host);
 
         var display = page.Displays[0];
@@ -105,15 +105,5 @@ public class SettingsPageTests
         var page = host.Get<IEnumerable<KitPage>>().OfType<SettingsViewModel>().Single();
         await page.ActivateAsync();
         return page;
-    }
-
-    // Signs in as the hub's administrator and gives the hub a TV, as its Home Assistant settings do.
-    private static async Task SignInWithTvAsync(AppHost host, string hubUrl)
-    {
-        var admin = await host.SignInAdminAsync(hubUrl, "ann@example.test", "Ann", "Den-Pass-1234");
-        await host.Get<ServerConfigStore>().SaveAsync(admin, c => ApiResult<SystemConfig>.Ok(c with
-        {
-            HomeAssistant = c.HomeAssistant with { Enabled = true, BaseUrl = "http://127.0.0.1:8123", Token = "t", TvEntityId = "media_player.den_tv" },
-        }), default);
     }
 }

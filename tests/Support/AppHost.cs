@@ -35,6 +35,17 @@ public sealed class AppHost : IDisposable
         return await SignInAsync(admin.ServerUrl, email, password);
     }
 
+    /// <summary>Signs in as the hub's administrator and gives the hub a TV, as its Home Assistant settings do.</summary>
+    public async Task<Account> SignInWithTvAsync(string hubUrl)
+    {
+        var admin = await SignInAdminAsync(hubUrl, "ann@example.test", "Ann", "Den-Pass-1234");
+        await Get<ServerConfigStore>().SaveAsync(admin, c => ApiResult<SystemConfig>.Ok(c with
+        {
+            HomeAssistant = c.HomeAssistant with { Enabled = true, BaseUrl = "http://127.0.0.1:8123", Token = "t", TvEntityId = "media_player.den_tv" },
+        }), default);
+        return admin;
+    }
+
     private async Task<Account> SignInAsync(string hubUrl, string email, string password)
     {
         var login = await Get<AuthService>().LoginAsync(hubUrl, email, password, default);
