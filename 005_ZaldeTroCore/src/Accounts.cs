@@ -92,7 +92,7 @@ public record ApiResult<T>(T? Value, string? Error, int Status = 0)
     {
         var value = Value;
         return value is null || Error != null
-            ? ApiResult<TOut>.Fail(Error ?? "", Status)
+            ? new ApiResult<TOut>(default, Error, Status)
             : ApiResult<TOut>.Ok(map(value));
     }
 

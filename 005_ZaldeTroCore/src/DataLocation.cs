@@ -42,6 +42,7 @@ public sealed class DataLocation(AppDataPaths paths, SettingsStore settings, Dev
 
         var probe = Task.Run(() => Open(folder));
         var read = await Task.WhenAny(probe, Task.Delay(ProbeLimit, ct)) == probe && await probe;
+        ct.ThrowIfCancellationRequested();
         _failedPath = read ? null : folder;
         _failedAt = read ? null : clock.UtcNow;
         return read;

@@ -66,6 +66,7 @@ namespace ZaldeTro.Core
             }
             finally
             {
+                await stop.CancelAsync();
                 _state.Changed -= onState;
                 _hello.Changed -= onHello;
                 _socket = null;

@@ -20,9 +20,9 @@ public sealed class SaveDownloader(DownloadPlanner planner, VersionFetcher fetch
     /// <summary>Top up this machine, or ask the running round for another pass.</summary>
     public async Task RunAsync(CancellationToken ct)
     {
-        if (!await _one.TryRunAsync(() => RunRoundsAsync(ct)))
+        _again = true;
+        while (_again && await _one.TryRunAsync(() => RunRoundsAsync(ct)))
         {
-            _again = true;
         }
     }
 

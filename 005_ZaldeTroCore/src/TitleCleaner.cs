@@ -12,7 +12,7 @@ public static partial class TitleCleaner
     {
         var name = folderName.Replace('_', ' ');
 
-        name = BracketTag().Replace(name, " ");
+        name = BracketTag().Replace(name, string.Empty);
         name = VersionSuffix().Replace(name, string.Empty);
 
         // Release names that join their words with dots. A name that already has real

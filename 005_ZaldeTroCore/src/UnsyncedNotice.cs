@@ -18,7 +18,8 @@ public sealed class UnsyncedNotice(SyncStateStore store)
     public async Task<string?> TakeAsync(string profileId, string gameId, CancellationToken ct)
     {
         if (!(await store.GetAsync(profileId, ct)).UnsyncedToTell.Contains(gameId)) return null;
-        await store.UpdateAsync(profileId, state => { state.UnsyncedToTell.Remove(gameId); state.UnsyncedTold.Add(gameId); }, ct);
-        return "Saves are not synced for this game.";
+        var taken = false;
+        await store.UpdateAsync(profileId, state => { if (taken = state.UnsyncedToTell.Remove(gameId)) state.UnsyncedTold.Add(gameId); }, ct);
+        return taken ? "Saves are not synced for this game." : null;
     }
 }

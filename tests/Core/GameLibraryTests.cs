@@ -14,13 +14,14 @@ public class GameLibraryTests
         File.WriteAllText(Path.Combine(quest, "unins000.exe"), "helper, much larger than the game itself");
         File.WriteAllText(Path.Combine(quest, "Tool.exe"), "a larger program that is not the game");
         Steps.MakeGame(library, "Alpha.Racer", "Launcher.exe");
+        Steps.MakeGame(library, "Moon.Base.[Repack]", "MoonBase.exe");
         Directory.CreateDirectory(Path.Combine(library, "Not a game"));
 
         var games = await host.Get<GameLibrary>().ScanAsync([library], CancellationToken.None);
 
-        Assert.Equal(["Alpha Racer", "Star Quest"], games.Select(g => g.Title));
-        Assert.Equal(["alpha.racer", "star-quest-v1.2-repack"], games.Select(g => g.Id));
-        Assert.Equal("StarQuest.exe", Path.GetFileName(games[1].Executable));
+        Assert.Equal(["Alpha Racer", "Moon Base", "Star Quest"], games.Select(g => g.Title));
+        Assert.Equal(["alpha.racer", "moon.base.-repack", "star-quest-v1.2-repack"], games.Select(g => g.Id));
+        Assert.Equal("StarQuest.exe", Path.GetFileName(games[2].Executable));
         Assert.Equal("Launcher.exe", Path.GetFileName(games[0].Executable));
     }
 }

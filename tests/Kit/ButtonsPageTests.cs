@@ -1,3 +1,5 @@
+using System.Collections.Concurrent;
+using System.Net.WebSockets;
 using Avalonia.Headless.XUnit;
 using ZaldeTro.App.Shell;
 using ZaldeTro.Contracts;
@@ -122,6 +124,44 @@ public class ButtonsPageTests
         var added = Assert.Single(await host.Get<LocalAppStore>().ListAsync(default));
         Assert.Equal(added.Id, step.ToStep().AppId);
         await Until(async () => (await pc.ThisPcOnHubAsync())?.Apps.Any(a => a.Id == added.Id) == true);
+    }
+
+    [AvaloniaFact]
+    public async Task A_link_that_drops_with_an_error_leaves_no_ping_running_into_the_next_link()
+    {
+        using var host = new AppHost();
+        var next = new Socket(drops: false);
+        var sockets = new Queue<Socket>([new Socket(drops: true), next]);
+        var connection = new DeviceConnection(new SocketsInTurn(sockets), host.Get<DeviceHelloBuilder>(),
+            host.Get<DeviceCommandHandler>(), host.Get<DeviceStateSource>());
+        var address = DeviceAgent.AddressOf("http://127.0.0.1:2284");
+
+        await Assert.ThrowsAsync<WebSocketException>(() => connection.RunAsync(address, "t", TimeSpan.FromMilliseconds(10), default));
+        using var later = new CancellationTokenSource(TimeSpan.FromMilliseconds(300));
+        await Assert.ThrowsAnyAsync<OperationCanceledException>(() => connection.RunAsync(address, "t", TimeSpan.FromHours(1), later.Token));
+
+        Assert.DoesNotContain(next.Sent, text => DeviceJson.Read(text)?.Type == DeviceProtocol.Ping);
+    }
+
+    private sealed class SocketsInTurn(Queue<Socket> sockets) : IDeviceSocketFactory
+    {
+        public IDeviceSocket Create() => sockets.Dequeue();
+    }
+
+    // A link that either drops with an error at its first read, or stays open until the caller gives up.
+    private sealed class Socket(bool drops) : IDeviceSocket
+    {
+        public ConcurrentQueue<string> Sent { get; } = new();
+        public Task ConnectAsync(Uri address, string token, CancellationToken ct) => Task.CompletedTask;
+        public Task SendAsync(string text, CancellationToken ct) { Sent.Enqueue(text); return Task.CompletedTask; }
+        public Task CloseAsync(CancellationToken ct) => Task.CompletedTask;
+        public async Task<string?> ReceiveAsync(CancellationToken ct)
+        {
+            if (drops) throw new WebSocketException(WebSocketError.ConnectionClosedPrematurely);
+            await Task.Delay(Timeout.Infinite, ct);
+            return null;
+        }
+        public void Dispose() { }
     }
 
     // A program that leaves a file beside itself when it runs.

@@ -105,6 +105,8 @@ public class GamesPageTests
 
         await pc.Page.MoveSavesAsync(Path.Combine(pc.Host.Paths.DefaultSavesRoot, "inside"));
         Assert.Equal(DataLocationChanger.Nested, pc.Page.Error);
+        var location = pc.Host.Get<DataLocation>();   // a probe given up on is not a folder found missing
+        await Assert.ThrowsAnyAsync<OperationCanceledException>(() => location.ReachableAsync(moved, new CancellationToken(true)));
         await pc.Page.MoveSavesAsync(moved);
 
         Assert.Null(pc.Page.Error);
