@@ -47,6 +47,7 @@ public sealed partial class PinScreenViewModel : ScreenViewModel
         Family = kinds.Current;
         FocusKey = "pin";
         kinds.Changed += OnKindChanged;
+        Lifetime.Register(() => kinds.Changed -= OnKindChanged);
     }
 
     /// <summary>Digits type into the entry.</summary>
