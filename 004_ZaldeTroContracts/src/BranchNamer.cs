@@ -16,7 +16,7 @@ public static partial class BranchNamer
     /// "Headline (PC-DEV, 5 Aug 14:30)". The date is written with the invariant culture so the tag reads the same
     /// on every PC.
     /// </summary>
-    [GeneratedRegex(@"\s*\([^()]*, \d{1,2} [A-Za-z]{3} \d{2}:\d{2}\)(?: \d+)?\s*$", RegexOptions.CultureInvariant)]
+    [GeneratedRegex(@"\s*(?<tag>\([^()]*, \d{1,2} [A-Za-z]{3} \d{2}:\d{2}\))(?: \d+)?\s*$", RegexOptions.CultureInvariant)]
     private static partial Regex BranchSuffix();
 
     /// <summary>
@@ -40,7 +40,7 @@ public static partial class BranchNamer
         var trimmed = name.Trim();
         var tag = BranchSuffix().Match(trimmed);
         return tag.Success && tag.Index > 0
-            ? Next(trimmed[..tag.Index], tag.Value.TrimEnd(), existing)
+            ? Next(trimmed[..tag.Index], " " + tag.Groups["tag"].Value, existing)
             : Next(trimmed, "", existing);
     }
 
