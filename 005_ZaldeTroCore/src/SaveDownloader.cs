@@ -9,7 +9,8 @@ namespace ZaldeTro.Core;
 ///
 /// Status ordering (see <see cref="SaveDownloadStatus"/>): Set(Running = true) happens before
 /// the first plan/fetch await and Set(Running = false) in the finally, on every path out —
-/// so readers never see an idle status between two rounds.
+/// so readers never see an idle status between two rounds of one run. A request that comes as
+/// a run lets go has the holder start the next run.
 /// </summary>
 public sealed class SaveDownloader(DownloadPlanner planner, VersionFetcher fetcher, SaveDownloadStatus status, SaveWorkFolder work)
 {
