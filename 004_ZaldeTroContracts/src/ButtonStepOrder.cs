@@ -8,7 +8,7 @@ public static class ButtonStepOrder
 {
     public static string? Size(IReadOnlyCollection<ButtonStep> steps)
         => steps.Count is 0 ? "A button needs at least one step." :
-           steps.Count is <= 20 ? null : $"A button can have at most {20} steps.";
+           steps.Count is <= ButtonStepKinds.MaxSteps ? null : $"A button can have at most {ButtonStepKinds.MaxSteps} steps.";
 
     /// <summary>
     /// A PC sleep ends the button, happens at most once, and rules out opening apps; each app appears at most
