@@ -11,7 +11,7 @@ public record OauthConfig(
     string ClientId = "",
     string ClientSecret = "",
     string Scope = "openid email profile",
-    string ButtonText = "Login with OAuth",
+    string ButtonText = OauthConfig.DefaultButtonText,
     bool AutoRegister = true,
     bool AutoLaunch = false,
     string SigningAlgorithm = "RS256",

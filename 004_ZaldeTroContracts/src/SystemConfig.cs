@@ -14,8 +14,8 @@ public record SystemConfig(PasswordLoginConfig PasswordLogin, OauthConfig Oauth,
 
     /// <summary>The app's own shipped default — PasswordLogin on, OAuth off.</summary>
     public static SystemConfig Default { get; } = new(new(true),
-        new(false, "", "", "", "openid email profile", "Login with OAuth", true, false, "RS256", "none",
-            "ralnodor_role", false, "", "client_secret_post", 30000),
+        new(false, "", "", "", "openid email profile", OauthConfig.DefaultButtonText, true, false, "RS256", "none",
+            "ralnodor_role", false, "", OauthConfig.PostAuth, 30000),
         new(string.Empty));
 }
 
