@@ -55,5 +55,5 @@ public static partial class BranchNamer
         return cleaned.Length <= MaxDeviceLength ? cleaned : cleaned[..MaxDeviceLength];
     }
 
-    static readonly NameFormat Format = new(number => $" {number}", 100, true);
+    static readonly NameFormat Format = new(number => $" {number}", PlaythroughNaming.MaxLength, true);
 }
