@@ -16,12 +16,12 @@ public static class ButtonStepOrder
     /// </summary>
     public static string? Order(IReadOnlyList<ButtonStep> steps)
     {
-        var sleeps = steps.Count(step => step.Kind is "pcSleep");
+        var sleeps = steps.Count(step => step.Kind is ButtonStepKinds.PcSleep);
         if (sleeps > 1) return "A button can only sleep a PC once.";
-        if (sleeps is 1 && steps[^1].Kind is not "pcSleep") return "Sleep must be the last step.";
-        if (sleeps is 1 && steps.Any(step => step.Kind is "openApp")) return "A button that sleeps a PC cannot open apps.";
+        if (sleeps is 1 && steps[^1].Kind is not ButtonStepKinds.PcSleep) return "Sleep must be the last step.";
+        if (sleeps is 1 && steps.Any(step => step.Kind is ButtonStepKinds.OpenApp)) return "A button that sleeps a PC cannot open apps.";
         var apps = steps
-            .Where(step => step.Kind is "openApp" or "closeApp")
+            .Where(step => step.Kind is ButtonStepKinds.OpenApp or ButtonStepKinds.CloseApp)
             .Select(step => (step.DeviceId, step.AppId))
             .ToList();
         return apps.Distinct().Count() == apps.Count ? null : "Each app can appear only once in a button.";
