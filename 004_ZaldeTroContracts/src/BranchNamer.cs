@@ -4,12 +4,12 @@ using System.Text.RegularExpressions;
 namespace ZaldeTro.Contracts;
 
 /// <summary>
-/// Names a PC's variant of a button: one button, one variant per PC, named for where it came from.
+/// Names a PC's variant of a playthrough: one playthrough, one variant per PC, named for where it came from.
 /// The tag has the form <c> (device, d MMM HH:mm)</c>.
 /// </summary>
 public static partial class BranchNamer
 {
-    /// <summary>Keeps one long host name from shoving a button's own title off the screen.</summary>
+    /// <summary>Keeps one long host name from shoving a playthrough's own name off the screen.</summary>
     const int MaxDeviceLength = 30;
 
     /// <summary>
