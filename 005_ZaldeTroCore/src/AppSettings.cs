@@ -14,7 +14,7 @@ public record AppSettings(
     public static AppSettings Default { get; } = new(Array.Empty<string>());
 
     public DisplaySettings Display { get; init; } = new(
-        "extend", "television", "internal", "fullscreen");
+        LayoutChoice.Extend, LayoutChoice.CartridgeOnly, LayoutChoice.PcOnly, WindowModes.Fullscreen);
 
     public TelevisionSettings Television { get; init; } = new(false, false);
 

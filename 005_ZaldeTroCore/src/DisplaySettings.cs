@@ -6,7 +6,7 @@ public record DisplaySettings(
     string OnOpen = LayoutChoice.Extend,
     string OnOpenWithoutPcDisplay = LayoutChoice.CartridgeOnly,
     string OnClose = LayoutChoice.PcOnly,
-    string WindowMode = "fullscreen");
+    string WindowMode = WindowModes.Fullscreen);
 
 public static class LayoutChoice
 {
