@@ -10,8 +10,8 @@ public readonly record struct ControllerFrame(
     float LeftTrigger = 0, float RightTrigger = 0,
     bool Guide = false)
 {
-    public bool LeftTriggerDown => LeftTrigger >= 0.55f;
-    public bool RightTriggerDown => RightTrigger >= 0.55f;
+    public bool LeftTriggerDown => LeftTrigger >= ControllerThresholds.Trigger;
+    public bool RightTriggerDown => RightTrigger >= ControllerThresholds.Trigger;
 
     /// The direction the d-pad points, if any.
     public ControllerDirection DpadDirection() => (Up, Down, Left, Right) switch
@@ -34,11 +34,11 @@ public readonly record struct ControllerFrame(
     {
         bool horizontal = Math.Abs(LeftX) >= Math.Abs(LeftY);
         return horizontal
-            ? LeftX < -0.5f ? ControllerDirection.Left
-                : LeftX > 0.5f ? ControllerDirection.Right
+            ? LeftX < -ControllerThresholds.Stick ? ControllerDirection.Left
+                : LeftX > ControllerThresholds.Stick ? ControllerDirection.Right
                 : ControllerDirection.None
-            : LeftY < -0.5f ? ControllerDirection.Up
-                : LeftY > 0.5f ? ControllerDirection.Down
+            : LeftY < -ControllerThresholds.Stick ? ControllerDirection.Up
+                : LeftY > ControllerThresholds.Stick ? ControllerDirection.Down
                 : ControllerDirection.None;
     }
 }
