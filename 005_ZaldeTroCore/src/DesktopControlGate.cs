@@ -20,7 +20,7 @@ public sealed class DesktopControlGate(
         ForegroundWindow front = foreground.Window();
         if (front.IsNone) return null;
         if (mode.Mode == AppMode.Cartridge && front.Visible
-            && front.App.Equals("ZaldeTro", System.StringComparison.OrdinalIgnoreCase)) return "Cartridge is visible";
+            && front.App.Equals(AppInfo.ProcessName, System.StringComparison.OrdinalIgnoreCase)) return "Cartridge is visible";
         return native.Handles(front) ? "native surface " + front.App + " / " + front.Class : null;
     }
 }
