@@ -28,7 +28,7 @@ public static partial class ExecutableChooser
                 IgnoreInaccessible = true
             };
             return Directory.EnumerateFiles(folder, "*.exe", options)
-                .Where(path => !Helper().IsMatch(Path.GetFileNameWithoutExtension(path)) &&
+                .Where(path => !HelperName().IsMatch(Path.GetFileNameWithoutExtension(path)) &&
                                !InHelperFolder(folder, path))
                 .ToList();
         }
@@ -81,7 +81,7 @@ public static partial class ExecutableChooser
     private static string Normalize(string value) => NonLetters().Replace(value.ToLowerInvariant(), string.Empty);
 
     [GeneratedRegex(@"^(unins\d*|setup|language[_-]setup|install|uninstall|dxwebsetup|dxsetup|quicksfv|vc[_-]?redist.*|crs[-_].*|crashreport.*|crashhandler.*|crashpad[_-]handler|unitycrash.*|ue.*crash.*|bugreport.*|cefsubprocess.*|.*[.]browsersubprocess|createdump|dotnet)$", RegexOptions.IgnoreCase, 1000)]
-    private static partial Regex Helper();
+    private static partial Regex HelperName();
 
     [GeneratedRegex(@"[^\p{L}\p{N}]", RegexOptions.None, 1000)]
     private static partial Regex NonLetters();
