@@ -9,10 +9,10 @@ public sealed class CartridgeLayout(SettingsStore settings, IDisplayLayout layou
 {
     public async Task<bool> ApplyAsync(bool opening, string? displayId, CancellationToken ct)
     {
-        var display = await settings.LoadAsync(ct);
-        var cartridge = displayId ?? display.CartridgeDisplay;
+        var saved = await settings.LoadAsync(ct);
+        var cartridge = displayId ?? saved.CartridgeDisplay;
 
-        var mode = LayoutChoice.ModeOf(ChoiceFor(display.Display, opening, cartridge));
+        var mode = LayoutChoice.ModeOf(ChoiceFor(saved.Display, opening, cartridge));
         return await layout.ApplyAsync(mode, cartridge, opening, ct);
     }
 

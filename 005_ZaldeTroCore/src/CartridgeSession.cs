@@ -25,8 +25,8 @@ public sealed class CartridgeSession(SettingsStore settings, IDevicePlatform pla
 
     private async Task<LocalDisplay?> ChosenAsync()
     {
-        var display = await settings.LoadAsync(CancellationToken.None);
-        var wanted = display.CartridgeDisplay;
+        var saved = await settings.LoadAsync(CancellationToken.None);
+        var wanted = saved.CartridgeDisplay;
         return platform.Displays().FirstOrDefault(x => x.Id == wanted);
     }
 }
