@@ -115,7 +115,7 @@ public sealed class DesktopControllerMapper
                 f.LeftShoulder, f.RightShoulder, f.Up, f.Down, f.Left, f.Right }
             .Any(held => held) || f.LeftTriggerDown || f.RightTriggerDown;
 
-    // Таблица обычного режима.
+    // Plain layer while LT is not held.
     static readonly Binding[] PlainKeys = [
         new(f => f.East, DesktopKeys.Escape),
         new(f => f.LeftShoulder, DesktopKeys.Left, DesktopKeys.Alt),

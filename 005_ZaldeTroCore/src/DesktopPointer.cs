@@ -38,7 +38,7 @@ public sealed class DesktopPointer(IDesktopInput input)
         if (_right != right) input.MouseButton(true, _right = right);
     }
 
-    /// <summary>Отпустить и левую, и правую.</summary>
+    /// <summary>Lets go of both the left and the right button.</summary>
     public void Release() => Buttons(false, false);
 
     static double Seconds(TimeSpan elapsed) => Math.Clamp(elapsed.TotalSeconds, 0, LongestRound.TotalSeconds);
