@@ -131,12 +131,10 @@ namespace ZaldeTro.Core
                     return Wait.ForAccount;
                 }
 
-                var token = login.Token;
-
                 _connectedKey = login.Account.Key;
                 try
                 {
-                    await _connection.RunAsync(AddressOf(login.Account.ServerUrl), token, _timings.Ping, attempt.Token);
+                    await _connection.RunAsync(AddressOf(login.Account.ServerUrl), login.Token, _timings.Ping, attempt.Token);
                 }
                 finally
                 {
