@@ -1,5 +1,3 @@
-using ZaldeTro.Core;
-
 namespace ZaldeTro.Core;
 
 /// <summary>What a spawned command printed, and how it ended.</summary>

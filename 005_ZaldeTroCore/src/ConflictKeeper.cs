@@ -29,7 +29,7 @@ public sealed class ConflictKeeper
         var id = item.BranchId ?? await ChooseIdAsync(account.ProfileId, item, ct);
 
         // No sibling names are passed to avoid.
-        var name = global::ZaldeTro.Contracts.BranchNamer.Build(
+        var name = BranchNamer.Build(
             item.PlaythroughName, account.DeviceName, item.At.ToLocalTime(),
             Array.Empty<string>());
 
