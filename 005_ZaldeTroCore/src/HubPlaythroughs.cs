@@ -72,7 +72,7 @@ public sealed class HubPlaythroughs(IPlaythroughClient client, CurrentPlaythroug
         }
 
         // A lost session gets the hub's own sentence; anything else the call said is passed along.
-        bool needsSession = result.Error == "Sign in again to do this.";
+        bool needsSession = result.Error == AccountApi.SignInAgain;
         return result.IsOk || !needsSession ? result : ApiResult<PlaythroughInfo>.Fail(NeedsSession, result.Status);
     }
 

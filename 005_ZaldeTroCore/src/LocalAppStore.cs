@@ -12,7 +12,7 @@ public sealed class LocalAppStore(AppDataPaths paths, AtomicJsonStore json)
     // The cartridge the user launches from, over every app added by file path.
     public async Task<List<DeviceApp>> DeviceAppsAsync(CancellationToken ct)
     {
-        List<DeviceApp> apps = [new("cartridge", "Cartridge")];
+        List<DeviceApp> apps = [new(DeviceProtocol.CartridgeAppId, DeviceHelloBuilder.CartridgeName)];
         apps.AddRange((await ListAsync(ct)).Select(a => new DeviceApp(a.Id, a.Name)));
         return apps;
     }
@@ -63,7 +63,7 @@ public sealed class LocalAppStore(AppDataPaths paths, AtomicJsonStore json)
     }
 
     private static string UniqueName(List<LocalApp> all, string name)
-        => NameUniquifier.Next(name, "", all.Select(a => a.Name).Append("Cartridge"), NameNumbers);
+        => NameUniquifier.Next(name, "", all.Select(a => a.Name).Append(DeviceHelloBuilder.CartridgeName), NameNumbers);
 
     private static readonly NameFormat NameNumbers = new(n => $" ({n})", int.MaxValue, true);
 

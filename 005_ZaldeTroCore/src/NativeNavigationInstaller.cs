@@ -21,7 +21,7 @@ public sealed class NativeNavigationInstaller(IControllerNavigationSetting setti
             await store.SaveAsync(new NativeNavigationRecord(setting.Read()), ct);
         }
 
-        await launcher.RunAsync("--native-navigation=disable", ct);
+        await launcher.RunAsync(NativeNavigationCommand.Disable, ct);
         if (setting.Read() is 0)
         {
             return NavigationSetupResult.Done;

@@ -14,7 +14,7 @@ public sealed class PlaythroughCopyService(IHouseholdClient client, PlaythroughS
         var created = await client.CopyAsync(target.Account, pick.Source.Id, pick.Name, ct);
         if (created.Value is not { } info)
         {
-            return SaveActionResult.Fail(created.Error == "Sign in again to do this." ? NeedsSession : created.Problem);
+            return SaveActionResult.Fail(created.Error == AccountApi.SignInAgain ? NeedsSession : created.Problem);
         }
 
         return await switcher.SwitchAsync(target, info.Id, ct);
