@@ -63,7 +63,6 @@ public sealed class HubPlaythroughs(IPlaythroughClient client, CurrentPlaythroug
         string name = PlaythroughNaming.OwnCopyName(source.Name, list.Playthroughs.Select(p => p.Name));
 
         ApiResult<PlaythroughInfo> copied = await household.CopyAsync(account, sourceId, name, ct);
-        ApiResult<PlaythroughInfo> result = copied;
 
         // Once the copy is made, select again the playthrough the list named as current.
         if (copied.IsOk && list.CurrentId is Guid now)
@@ -72,8 +71,8 @@ public sealed class HubPlaythroughs(IPlaythroughClient client, CurrentPlaythroug
         }
 
         // A lost session gets the hub's own sentence; anything else the call said is passed along.
-        bool needsSession = result.Error == AccountApi.SignInAgain;
-        return result.IsOk || !needsSession ? result : ApiResult<PlaythroughInfo>.Fail(NeedsSession, result.Status);
+        bool needsSession = copied.Error == AccountApi.SignInAgain;
+        return copied.IsOk || !needsSession ? copied : ApiResult<PlaythroughInfo>.Fail(NeedsSession, copied.Status);
     }
 
     /// <summary>What a playthrough holds.</summary>

@@ -19,7 +19,7 @@ public static class LudusaviOutput
         {
             return null;
         }
-        return games.EnumerateObject().OrderByDescending(g => Score(g.Value))!.Select(g => g.Name).FirstOrDefault();
+        return games.EnumerateObject().OrderByDescending(g => Score(g.Value)).Select(g => g.Name).FirstOrDefault();
     }
 
     /// <summary>

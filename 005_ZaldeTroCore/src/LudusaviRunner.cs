@@ -106,10 +106,10 @@ public sealed class LudusaviRunner : ILudusavi
             // The manifest is not updated online: the copy beside the config is used.
             CommandOutput result = await runner.CaptureAsync(
                 location.Executable,
-                new System.Collections.ObjectModel.ReadOnlyCollection<string>(new List<string> {
+                new List<string> {
                     "--config", configFolder,
                     "--no-manifest-update",
-                }.Concat(arguments).ToList()),
+                }.Concat(arguments).ToList(),
                 ct);
             // A request that could not be read is an error, and parses to nothing just the same.
             return result.ExitCode == 0 ? result.Text : string.Empty;

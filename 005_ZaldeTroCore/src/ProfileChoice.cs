@@ -38,9 +38,7 @@ public sealed class ProfileChoices(AccountStore accounts, HouseholdCache househo
         choices.AddRange(byKey.Values.Select(a => new ProfileChoice(
             a.ServerUrl, a.UserId, NameOf(a), a.ProfileId, HasPin: true, Pin: null, Account: a)));
 
-        var ordered = new List<ProfileChoice>();
-        ordered.AddRange(choices.OrderBy(c => c.Name, StringComparer.CurrentCultureIgnoreCase));
-        return ordered;
+        return choices.OrderBy(c => c.Name, StringComparer.CurrentCultureIgnoreCase).ToList();
     }
 
     private static string NameOf(Account account) => string.IsNullOrWhiteSpace(account.Name) ? account.Email : account.Name;
