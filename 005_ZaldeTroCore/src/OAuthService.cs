@@ -52,9 +52,9 @@ public sealed class OAuthService
 
         Browser.Open(authorize.Value.Url);
         Uri? returned = await callback.WaitAsync(WaitTime, ct);
-        string? coming = Check(returned, state);
-        return coming is not null || returned is null
-            ? ApiResult<OauthGrant>.Fail(coming ?? "Sign-in was cancelled.", 0)
+        string? problem = Check(returned, state);
+        return problem is not null || returned is null
+            ? ApiResult<OauthGrant>.Fail(problem ?? "Sign-in was cancelled.", 0)
             : ApiResult<OauthGrant>.Ok(new OauthGrant(returned, verifier, state));
     }
 

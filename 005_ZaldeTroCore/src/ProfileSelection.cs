@@ -12,13 +12,13 @@ namespace ZaldeTro.Core;
 public sealed class ProfileSelection
 {
     private AccountStore Accounts { get; }
-    private ProfileStore Cache { get; }
+    private ProfileStore Profiles { get; }
     private SignOutService SignOut { get; }
 
     public ProfileSelection(AccountStore accounts, ProfileStore profiles, SignOutService signOut)
     {
         Accounts = accounts;
-        Cache = profiles;
+        Profiles = profiles;
         SignOut = signOut;
     }
 
@@ -41,7 +41,7 @@ public sealed class ProfileSelection
     public async Task SelectAsync(Account account, CancellationToken ct)
     {
         await Accounts.SelectAsync(account.Key, ct);
-        await Cache.SetLastUsedAsync(account.ProfileId, ct);
+        await Profiles.SetLastUsedAsync(account.ProfileId, ct);
         Announce();
     }
 
