@@ -5,8 +5,8 @@ namespace ZaldeTro;
 public static partial class CaseCommandNormalization
 {
     [GeneratedRegex(@"[^a-z0-9._]+|_+")]
-    private static partial Regex NowhereNoisePattern { get; }
+    private static partial Regex SeparatorsPattern { get; }
 
     [GeneratedRegex(@"\.{2,}")]
-    private static partial Regex ElisionPattern { get; }
+    private static partial Regex DoubleDotsPattern { get; }
 }
