@@ -40,7 +40,7 @@ public sealed partial class SaveGroups
         var userIds = people.Select(p => p.Member.UserId).Distinct().ToList();
         if (people.Select(p => p.Server).Distinct().Count() != 1 ||
             userIds.Count != people.Count ||
-            people.Count is < 2 or > 4)
+            people.Count is < PlayGroups.MinMembers or > PlayGroups.MaxMembers)
         {
             return ApiResult<GroupOwner>.Fail(NeedsAccounts, 0);
         }
