@@ -26,7 +26,7 @@ public sealed class SessionPlayCredit
         var group = groupHasTime && launch.GroupId is { } groupId
             ? await _groups.FindAsync(groupId, ct)
             : null;
-        var members = group?.UserIds ?? (IReadOnlyList<Guid>)[];
+        var members = group?.UserIds ?? [];
         foreach (var profileId in launch.Everyone.Distinct())
         {
             var account = await _resolver.AccountOfAsync(profileId, ct);
