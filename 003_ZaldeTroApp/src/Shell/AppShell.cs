@@ -9,15 +9,15 @@ namespace ZaldeTro.App.Shell;
 public sealed class AppShell
 {
     private readonly WindowPresenter _presenter;
-    private readonly PcSettingsApplier _startup;
+    private readonly PcSettingsApplier _applier;
     private readonly ControllerTicker _ticker;
     private readonly LaunchRequests _requests;
 
-    public AppShell(WindowPresenter presenter, PcSettingsApplier startup, ControllerTicker ticker,
+    public AppShell(WindowPresenter presenter, PcSettingsApplier applier, ControllerTicker ticker,
         LaunchRequests requests)
     {
         _presenter = presenter;
-        _startup = startup;
+        _applier = applier;
         _ticker = ticker;
         _requests = requests;
     }
@@ -26,7 +26,7 @@ public sealed class AppShell
     public async Task StartAsync(IReadOnlyList<string> args)
     {
         _presenter.Attach();
-        await _startup.ApplyAsync(CancellationToken.None);
+        await _applier.ApplyAsync(CancellationToken.None);
         _ticker.Start();
         if (!LaunchArguments.Has(args, "--background")) _presenter.Show();
         await _requests.RunAsync(args);
@@ -42,6 +42,6 @@ public sealed class AppShell
     public async Task StopAsync()
     {
         _ticker.Stop();
-        await _startup.ReleaseAsync(CancellationToken.None);
+        await _applier.ReleaseAsync(CancellationToken.None);
     }
 }

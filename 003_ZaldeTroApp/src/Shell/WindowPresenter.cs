@@ -10,15 +10,15 @@ namespace ZaldeTro.App.Shell;
 public sealed class WindowPresenter
 {
     private readonly WindowHandle _handle;
-    private readonly PcSettingsApplier _startup;
+    private readonly PcSettingsApplier _applier;
     private readonly KitWindowRequests _requests;
     private readonly IAppModeSwitcher _mode;
 
-    public WindowPresenter(WindowHandle handle, PcSettingsApplier startup, KitWindowRequests requests,
+    public WindowPresenter(WindowHandle handle, PcSettingsApplier applier, KitWindowRequests requests,
         IAppModeSwitcher mode)
     {
         _handle = handle;
-        _startup = startup;
+        _applier = applier;
         _requests = requests;
         _mode = mode;
     }
@@ -41,7 +41,7 @@ public sealed class WindowPresenter
     {
         if (e.CloseReason != WindowCloseReason.WindowClosing) return;
         if (_mode.Mode == AppMode.Cartridge) { e.Cancel = true; _ = _mode.LeaveCartridgeAsync(); return; }
-        if (!_startup.RunInBackground) return;
+        if (!_applier.RunInBackground) return;
         e.Cancel = true;
         (sender as Window)?.Hide();
     }
