@@ -34,7 +34,7 @@ public static class KeyboardLayout
         {
             var keys = new List<KeyboardKey>();
             keys.AddRange(row.Select(c => Character(c)));
-            return (IReadOnlyList<KeyboardKey>)keys;
+            return keys;
         }));
         rows.Add(ControlRow(symbols));
         return rows;
