@@ -24,16 +24,16 @@ public sealed partial class QuickMenuViewModel : ObservableObject
 	private bool _onMain;
 	private string? _returnTo;
 
-	[ObservablePropertyAttribute]
+	[ObservableProperty]
 	public partial bool IsOpen { get; set; }
 
 	// What the page is about.
-	[ObservablePropertyAttribute]
+	[ObservableProperty]
 	public partial string Title { get; set; }
 
 	// Empty lets the column collapse back to just the buttons.
-	[ObservablePropertyAttribute]
-	[NotifyPropertyChangedForAttribute("HasMessage")]
+	[ObservableProperty]
+	[NotifyPropertyChangedFor(nameof(HasMessage))]
 	public partial string Message { get; set; }
 
 	public QuickMenuViewModel(PowerFlow flow, IAppModeSwitcher mode)
