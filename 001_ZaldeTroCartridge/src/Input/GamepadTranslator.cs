@@ -23,7 +23,7 @@ namespace ZaldeTro.Cartridge.Input
       List<NavAction> presses = new List<NavAction>();
       ControllerDirection direction = frame?.Direction() ?? ControllerDirection.None;
       _repeat.Update((ushort)direction, DateTimeOffset.UnixEpoch + now, key => presses.Add(Of((ControllerDirection)key)));
-      List<NavAction> buttons = frame is ControllerFrame pad ? Buttons.Where(b => b.Item1(pad)).Select(b => b.Item2).ToList() : [];
+      List<NavAction> buttons = frame is ControllerFrame pad ? Buttons.Where(b => b.IsDown(pad)).Select(b => b.Action).ToList() : [];
       presses.AddRange(buttons.Where(_held.Add));
       _held.IntersectWith(buttons);
       if (!_primed)
@@ -40,7 +40,7 @@ namespace ZaldeTro.Cartridge.Input
       _ => NavAction.Right
     };
 
-    private static readonly (Func<ControllerFrame, bool>, NavAction)[] Buttons =
+    private static readonly (Func<ControllerFrame, bool> IsDown, NavAction Action)[] Buttons =
     [
       (f => f.South, NavAction.Accept),
       (f => f.East, NavAction.Back),
