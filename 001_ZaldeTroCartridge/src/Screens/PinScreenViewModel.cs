@@ -71,7 +71,7 @@ public sealed partial class PinScreenViewModel : ScreenViewModel
     /// <summary>The Go glyph: verify the entered PIN.</summary>
     public async Task SubmitAsync()
     {
-        if (Pin.Length != 4)
+        if (Pin.Length != PinEntry.Length)
         {
             return;
         }
