@@ -39,8 +39,7 @@ public sealed class GameSessionRunner : IOwnGameSession
         var group = _players.Group;
         if (group?.Host is not { } host) return null;
 
-        var everyone = new List<string>();
-        everyone.AddRange(group.Members.Select(m => m.Id));
+        var everyone = group.Members.Select(m => m.Id).ToList();
         var session = SessionAsync(game, host.Id, everyone, ct);
         Current = game;
         CurrentGroup = group;
