@@ -44,18 +44,18 @@ public sealed class WindowController : IWindowController
         var screen = FindScreen(window);
 
         window.WindowState = Avalonia.Controls.WindowState.Normal;
-        window.WindowDecorations = mode == "borderless"
+        window.WindowDecorations = mode == WindowModes.Borderless
             ? Avalonia.Controls.WindowDecorations.None
             : Avalonia.Controls.WindowDecorations.Full;
         if (screen is not null) Place(window, screen, mode);
-        if (mode == "fullscreen") window.WindowState = Avalonia.Controls.WindowState.FullScreen;
+        if (mode == WindowModes.Fullscreen) window.WindowState = Avalonia.Controls.WindowState.FullScreen;
 
         window.Activate();
     }
 
     private static void Place(Avalonia.Controls.Window window, Avalonia.Platform.Screen screen, string mode)
     {
-        if (mode == "windowed")
+        if (mode == WindowModes.Windowed)
         {
             window.Width = WindowedWidth;
             window.Height = WindowedHeight;
@@ -64,7 +64,7 @@ public sealed class WindowController : IWindowController
         }
 
         window.Position = screen.Bounds.Position;
-        if (mode != "borderless") return;
+        if (mode != WindowModes.Borderless) return;
         window.Width = screen.Bounds.Width / screen.Scaling;
         window.Height = screen.Bounds.Height / screen.Scaling;
     }
