@@ -28,7 +28,7 @@ public sealed class AppShell
         _presenter.Attach();
         await _applier.ApplyAsync(CancellationToken.None);
         _ticker.Start();
-        if (!LaunchArguments.Has(args, "--background")) _presenter.Show();
+        if (!LaunchArguments.Has(args, LaunchArguments.Background)) _presenter.Show();
         await _requests.RunAsync(args);
     }
 

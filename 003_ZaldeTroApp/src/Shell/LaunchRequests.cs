@@ -16,7 +16,7 @@ public sealed class LaunchRequests
     public async Task<bool> RunAsync(IReadOnlyList<string> args)
     {
         await _displays.ListAsync(CancellationToken.None);
-        if (!LaunchArguments.Has(args, "--open-cartridge")) return false;
+        if (!LaunchArguments.Has(args, LaunchArguments.OpenCartridge)) return false;
         await _mode.EnterCartridgeAsync();
         return true;
     }
