@@ -25,7 +25,7 @@ public static class Program
         if (channel.UpdatesEnabled && OperatingSystem.IsWindows())
             InstallHooks.Build(channel).Run();
 
-        var instance = new SingleInstance(SingleInstance.NameFor("ZaldeTro", channel));
+        var instance = new SingleInstance(SingleInstance.NameFor(AppInfo.Id, channel));
         if (!instance.TryClaim())
         {
             // Another instance is running: hand the arguments over to it.
