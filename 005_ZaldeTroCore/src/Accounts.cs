@@ -76,7 +76,7 @@ public record ApiResult<T>(T? Value, string? Error, int Status = 0)
     public bool IsOk => Error == null && Value != null;
 
     /// <summary>The reason to give a person: the server's own, or what could not be reached at all.</summary>
-    public string Problem => ProblemOr("Could not connect to the server. Check the address and your network.");
+    public string Problem => ProblemOr(HubApi.Unreachable);
 
     /// <summary>
     /// The reason to give a person, when something other than "the server is down" is

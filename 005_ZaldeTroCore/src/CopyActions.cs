@@ -85,7 +85,7 @@ public sealed class CopyActions
         var context = await ContextAsync(game, ct);
         if (context is null)
         {
-            return SaveActionResult.Fail("Choose who is playing first.");
+            return SaveActionResult.Fail(SavesActions.NoProfile);
         }
 
         return context.Account.Key == from.Key

@@ -27,7 +27,7 @@ public sealed class PlaythroughSwitcher(UploadPlanner planner, SaveUploader uplo
 
         var restored = await restorer.RestoreAsync(context, playthroughId, version, ct);
         return restored.IsDone ? SaveActionResult.Ok
-            : SaveActionResult.Fail(restored.Error ?? "The save could not be put back. Your previous save was backed up.");
+            : SaveActionResult.Fail(restored.Error ?? SaveZipRestorer.NotRestored);
     }
 
     public async Task<SaveActionResult> CreateAsync(SaveContext context, string name, CancellationToken ct)

@@ -8,7 +8,7 @@ public record SaveStatusInfo(SaveStatus Status, SaveContext? Context)
 {
     public string Text => Status switch
     {
-        SaveStatus.LocalOnly => "Saved on this PC only",
+        SaveStatus.LocalOnly => SaveTexts.LocalOnly,
         SaveStatus.Synced => "Synced",
         SaveStatus.WaitingToSync => "Waiting to sync",
         SaveStatus.NotSignedIn => "Not signed in",
@@ -21,7 +21,7 @@ public record SaveStatusInfo(SaveStatus Status, SaveContext? Context)
     public string? Problem => Status switch
     {
         SaveStatus.LocalOnly => "Sign in to Selmenex's Console to sync saves. They stay on this PC for now.",
-        SaveStatus.NotSetUp => "Saves are not synced for this game.",
+        SaveStatus.NotSetUp => SaveTexts.NotSynced,
         SaveStatus.WaitingToSync => "Waiting for the server. Saves sync when it is back.",
         SaveStatus.NotSignedIn => "Not signed in on this PC. Saves are kept here and sent after signing in online with the PIN.",
         SaveStatus.WaitingForSignIn => "Saves are kept on this PC and sent the next time this profile signs in online with its PIN.",

@@ -70,7 +70,7 @@ public sealed class SavesCatalog
         if (listing is null)
         {
             return new SavesOverview(info with { Status = SaveStatus.WaitingToSync }, null,
-                reply?.Problem ?? "Could not connect to the server. Check the address and your network.");
+                reply?.Problem ?? HubApi.Unreachable);
         }
         return new SavesOverview(info, listing, null);
     }

@@ -20,6 +20,6 @@ public sealed class UnsyncedNotice(SyncStateStore store)
         if (!(await store.GetAsync(profileId, ct)).UnsyncedToTell.Contains(gameId)) return null;
         var taken = false;
         await store.UpdateAsync(profileId, state => { if (taken = state.UnsyncedToTell.Remove(gameId)) state.UnsyncedTold.Add(gameId); }, ct);
-        return taken ? "Saves are not synced for this game." : null;
+        return taken ? SaveTexts.NotSynced : null;
     }
 }

@@ -19,7 +19,7 @@ public sealed class VersionRevertService(
         if (listed.Value is not { Length: > 0 } all) return SaveActionResult.Fail(listed.Problem);
 
         var restored = await restorer.RestoreAsync(context, playthrough.Id, version, ct);
-        if (!restored.IsDone) return SaveActionResult.Fail(restored.Error ?? "The save could not be put back. Your previous save was backed up.");
+        if (!restored.IsDone) return SaveActionResult.Fail(restored.Error ?? SaveZipRestorer.NotRestored);
 
         var newest = new UploadPlan(playthrough.Id, playthrough.Name, all.Max(v => v.Revision), true);
         var outcome = await uploader.UploadAsync(context, newest, ct);
