@@ -83,7 +83,7 @@ public sealed class HubApi
             }
             catch (OperationCanceledException) when (!ct.IsCancellationRequested)
             {
-                return ApiResult<T>.Fail(Unreachable, status: 0);   // our time limit, not the caller's cancellation
+                return ApiResult<T>.Fail(Unreachable, status: ApiStatus.Unreachable);   // our time limit, not the caller's cancellation
             }
             catch (Exception e) when (e is HttpRequestException or JsonException or NotSupportedException or IOException)
             {

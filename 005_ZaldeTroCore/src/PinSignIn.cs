@@ -53,7 +53,7 @@ public sealed class PinSignIn(AccountStore accounts, PinClient pins, SignInServi
 
         return signedIn.Status switch
         {
-            0 => null,
+            ApiStatus.Unreachable => null,
             401 => new PinOutcome(PinResult.WrongPin, PinOutcome.WrongPinText),
             429 => new PinOutcome(PinResult.Locked, signedIn.Error),
             _ => new PinOutcome(PinResult.Unavailable, signedIn.Error),

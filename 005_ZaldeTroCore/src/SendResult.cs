@@ -7,7 +7,7 @@ public record SendResult(
     int Revision = 0,
     string? NewName = null)
 {
-    public static SendResult Failed(int status) => new(status == 0 ? SendStatus.Offline : SendStatus.Rejected);
+    public static SendResult Failed(int status) => new(status == ApiStatus.Unreachable ? SendStatus.Offline : SendStatus.Rejected);
 
     /// <summary>The send is settled and the queue can stop.</summary>
     public bool IsDone => Status is SendStatus.Uploaded or SendStatus.KeptBoth or SendStatus.TookHub or SendStatus.AlreadySynced;
