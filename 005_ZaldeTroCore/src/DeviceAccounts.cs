@@ -39,8 +39,6 @@ public sealed class DeviceAccounts(AccountStore accounts)
 
     private async Task<IReadOnlyList<Account>> OrderedAsync(CancellationToken ct)
     {
-        var ordered = new List<Account>();
-        ordered.AddRange((await accounts.ListAsync(ct)).OrderByDescending(a => a.IsAdmin));
-        return ordered;
+        return (await accounts.ListAsync(ct)).OrderByDescending(a => a.IsAdmin).ToList();
     }
 }

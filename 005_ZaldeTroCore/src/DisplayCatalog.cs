@@ -34,9 +34,7 @@ public sealed class DisplayCatalog
                 k.Id, k.Name, k.Name, "", k.Size + ", offline", 0, 0, false), saved));
 
         var shown = seen.Concat(remembered).ToList();
-        var chosen = new List<DisplayChoice>();
-        chosen.AddRange(shown.Select(s => s with { Name = Numbered(s, shown) }));
-        return new EquatableList<DisplayChoice>(chosen);
+        return new EquatableList<DisplayChoice>(shown.Select(s => s with { Name = Numbered(s, shown) }));
     }
 
     // Remembering a display is a convenience, never a reason to refuse to list
@@ -85,11 +83,9 @@ public sealed class DisplayCatalog
     private static IReadOnlyList<KnownDisplay> Remember(
         IReadOnlyList<KnownDisplay> known, IReadOnlyList<LocalDisplay> connected)
     {
-        var names = new List<KnownDisplay>();
-        names.AddRange(known.Where(k => connected.All(d => d.Id != k.Id))
+        return new EquatableList<KnownDisplay>(known.Where(k => connected.All(d => d.Id != k.Id))
             .Concat(connected.Select(d => new KnownDisplay(d.Id, d.Name, d.Size)))
             .OrderBy(k => k.Id, StringComparer.Ordinal));
-        return new EquatableList<KnownDisplay>(names);
     }
 
     // A name the user gave a display stands in for the name it reports;

@@ -16,9 +16,7 @@ public record GroupOwner(string Id, string ServerUrl, IReadOnlyList<GroupMemberR
     {
         get
         {
-            var result = new List<Guid>();
-            result.AddRange(Members.Select(m => m.UserId).Order());
-            return result.AsReadOnly();
+            return Members.Select(m => m.UserId).Order().ToList();
         }
     }
 }

@@ -14,9 +14,7 @@ public sealed partial class SaveGroups
     /// </summary>
     public async Task<IReadOnlyList<GroupOwner>> OfAsync(Guid userId, CancellationToken ct)
     {
-        var groups = new List<GroupOwner>();
-        groups.AddRange((await store.ListAsync(ct)).Where(g => g.Members.Any(m => m.UserId == userId)));
-        return groups;
+        return (await store.ListAsync(ct)).Where(g => g.Members.Any(m => m.UserId == userId)).ToList();
     }
 
     /// <summary>
