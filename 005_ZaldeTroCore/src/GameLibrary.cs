@@ -35,8 +35,8 @@ public sealed class GameLibrary(CoverCache covers, GameOverrideStore overrides)
         var title = TitleCleaner.Clean(folderName);
         var executable = ExecutableChooser.Choose(folder, title);
         if (executable is null) return null;
-        var matchName = Slug.From(folderName, Slug.MaxLength);
-        var id = Slug.Unique(matchName.Length == 0 ? "game" : matchName, ids);
+        var slug = Slug.From(folderName, Slug.MaxLength);
+        var id = Slug.Unique(slug.Length == 0 ? "game" : slug, ids);
         var cover = FindCover(folder) ?? covers.Find(id);
         return new(id, title, folder, executable, cover);
     }

@@ -58,8 +58,8 @@ public sealed class ProcessRunner : IProcessRunner
         // Through the shell, Start may hand the target to another process and return none, so there is no id.
         info.UseShellExecute = useShell;
 
-        using var game = Process.Start(info);
-        return game?.Id;
+        using var process = Process.Start(info);
+        return process?.Id;
     }
 
     static ProcessStartInfo Info(string executable, IReadOnlyList<string> arguments)

@@ -31,8 +31,8 @@ public sealed class SaveStatusService
 
         var state = await _store.GetAsync(profileId, ct);
         var waiting = state.Uploads.Any(u => u.GameId == game.Id);
-        var account = await _accounts.GetTokenAsync(resolution.Context.Account.Key, ct);
-        if (account is null)
+        var token = await _accounts.GetTokenAsync(resolution.Context.Account.Key, ct);
+        if (token is null)
             return new SaveStatusInfo(waiting ? SaveStatus.WaitingForSignIn : SaveStatus.NotSignedIn, resolution.Context);
         return new SaveStatusInfo(waiting ? SaveStatus.WaitingToSync : SaveStatus.Synced, resolution.Context);
     }
