@@ -118,7 +118,7 @@ public sealed class PadTurns
     /// <summary>The turn's pad (or the first waiting one) joins with the chosen profile.</summary>
     public void Complete(Profile profile)
     {
-        var padId = Turn ?? (_waiting.Count > 0 ? _waiting[0] : -1);
+        var padId = Turn ?? (_waiting.Count > 0 ? _waiting[0] : PlayerRoster.Seat);
         _waiting.Remove(padId);
         Turn = null;
         players.Join(padId, profile);
