@@ -20,7 +20,7 @@ public sealed class AutostartService(IRunKey runKey, AppChannel channel)
     {
         var old = runKey.Read(OldValueName);
         if (old is null || old.Length <= 0) return;
-        Set(true, old.Contains("--open-cartridge", StringComparison.OrdinalIgnoreCase));
+        Set(true, old.Contains(LaunchArguments.OpenCartridge, StringComparison.OrdinalIgnoreCase));
         runKey.Delete(OldValueName);
     }
 
